@@ -65,10 +65,12 @@ public class Map : MonoSingleton<Map>
             Debug.LogWarning("No Map Name set :'(");
             return;
         }
-        // Tiles are placed at height 0 rather than dropped in from above.
+        // Tiles are placed at height 0; MapAnimator then drops each from Config.SpawnHeight after
+        // its random delay.
         MapLoader.SpawnHeight = 0f;
         MapLoader.LoadMap(mapName);
         var objList = MapStorage.Instance.GetMapTileListAsArray();
+        MapAnimator.Animate(objList, 0f);
 
         MapStorage.Instance.RandomizeCrates();
     }

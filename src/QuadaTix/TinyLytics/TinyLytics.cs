@@ -66,6 +66,7 @@ namespace QuadaTix.TinyLytics
 
 		public void Init()
 		{
+			IsRunning = Application.isMobilePlatform || RunInEditor;
 			if(IsRunning == false)
 			{
 				Debug.LogWarning("Tiny Lytics: SDK is setup to run on mobile devices only :'(. It you want so, set TinyLytics.RunInEditor = true.");

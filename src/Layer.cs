@@ -1,0 +1,6 @@
+public enum Layer
+{
+    MatchSettings,
+    InGame,
+    ServerMessage
+}

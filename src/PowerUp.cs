@@ -1,0 +1,19 @@
+public enum PowerUp
+{
+    None,
+    Flame,
+    Bomb,
+    Speed,
+    Shit,
+    Football,
+    Shield,
+    ChuckNorris,
+    Remote,
+    Glitch,
+    BombDown,
+    FlameDown,
+    Jump,
+    Boxing,
+    Joystick,
+    BuildCrate
+}

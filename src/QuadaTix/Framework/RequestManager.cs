@@ -1,0 +1,45 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace QuadaTix.Framework
+{
+    public class RequestManager : Singleton<RequestManager>
+    {
+        // Uses the process's default proxy setting.
+        private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(3) };
+
+        /// <summary>
+        /// A synchronous GET, so the callback runs on the caller's thread: Success and the body, or the
+        /// failure's status and "".
+        /// </summary>
+        public void DoRequest(string url, Action<WebExceptionStatus, string> callback)
+        {
+            WebExceptionStatus status = WebExceptionStatus.Success;
+            string body = "";
+
+            try
+            {
+                body = client.GetStringAsync(url).GetAwaiter().GetResult();
+            }
+            catch (HttpRequestException e) when (e.StatusCode != null)
+            {
+                status = WebExceptionStatus.ProtocolError;
+            }
+            catch (TaskCanceledException)
+            {
+                status = WebExceptionStatus.Timeout;
+            }
+            catch (Exception)
+            {
+                status = WebExceptionStatus.ConnectFailure;
+            }
+
+            if (callback != null)
+            {
+                callback(status, body);
+            }
+        }
+    }
+}

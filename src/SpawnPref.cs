@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class SpawnPref : MonoBehaviour
+{
+    public Direction Direction;
+}

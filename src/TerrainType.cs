@@ -1,0 +1,8 @@
+public enum TerrainType
+{
+    Free,
+    Destroyable,
+    Undestroyable,
+    Bomb,
+    PowerUp
+}

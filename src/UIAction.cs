@@ -1,0 +1,5 @@
+public enum UIAction
+{
+    Show,
+    Hide
+}
