@@ -115,6 +115,12 @@ namespace UnityEngine
             Resources.assets[path] = prefab;
         }
 
+        // As in Unity, an exception in a script is logged and the frame goes on.
+        internal static void LogException(Exception e)
+        {
+            Debug.LogError(e.GetType().Name + ": " + e.Message);
+        }
+
         static List<MonoBehaviour> Behaviours()
         {
             return scene.Where(go => go.activeInHierarchy).SelectMany(go => go.components.OfType<MonoBehaviour>()).ToList();

@@ -324,7 +324,14 @@ namespace UnityEngine
                 var info = type.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
                 if (info != null)
                 {
-                    info.Invoke(this, null);
+                    try
+                    {
+                        info.Invoke(this, null);
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        Host.LogException(e.InnerException);
+                    }
                     return;
                 }
             }
@@ -375,7 +382,16 @@ namespace UnityEngine
 
         internal void Step()
         {
-            if (!routine.MoveNext())
+            bool running = false;
+            try
+            {
+                running = routine.MoveNext();
+            }
+            catch (Exception e)
+            {
+                Host.LogException(e);
+            }
+            if (!running)
             {
                 stopped = true;
                 return;

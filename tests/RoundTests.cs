@@ -1,0 +1,237 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using QuadaTix.Framework;
+using UnityEngine;
+using XInputDotNetPure;
+using Xunit;
+
+public abstract class MatchPlayTest : SceneTest
+{
+    protected static GameManager Game => GameManager.Instance;
+
+    protected static void Press(KeyCode key)
+    {
+        Host.SetKey(key, true);
+        Host.Frame();
+        Host.SetKey(key, false);
+    }
+
+    protected static void Stick(int player, float x, float y, string buttons = "")
+    {
+        var s = new GamePadState();
+        s.ThumbSticks.Left.X = x;
+        s.ThumbSticks.Left.Y = y;
+        s.Buttons.A = buttons.Contains('A') ? ButtonState.Pressed : 0;
+        s.Buttons.B = buttons.Contains('B') ? ButtonState.Pressed : 0;
+        s.Buttons.X = buttons.Contains('X') ? ButtonState.Pressed : 0;
+        GamePad.SetState((PlayerIndex)player, s);
+    }
+
+    protected static void Pad(int player, float x, float y, string buttons = "")
+    {
+        Stick(player, x, y, buttons);
+        Host.Frame();
+        Stick(player, 0, 0);
+        Host.Frame();
+    }
+
+    protected static void Put(int player, int x, int y)
+    {
+        Player(player).PlayerControl.transform.position = new Vector3(x, 0, y);
+    }
+
+    protected static bool Shown(int player, string child)
+    {
+        return Player(player).PlayerControl.transform.Find(child).gameObject.activeSelf;
+    }
+
+    protected static void Kill(params int[] players)
+    {
+        foreach (var i in players)
+        {
+            Player(i).PlayerControl.Die();
+        }
+    }
+
+    protected static int Count(string text, string part)
+    {
+        return Regex.Matches(text, Regex.Escape(part)).Count;
+    }
+}
+
+public class RoundTests : MatchPlayTest
+{
+    [Fact]
+    public void LastAliveScoresWithTimeFrozenThenNextRoundStartsOnRebuiltMap()
+    {
+        StartMatch();
+        Kill(1, 2, 3);
+        Host.Run(2.4f);
+
+        Assert.Equal(1, Player(0).Score);
+        Assert.EndsWith("WIN: Player 1", Game.WinText.text);
+        Assert.True(UIManager.Instance.ServerMessage.activeSelf);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Equal("Player 1 - 1 (0)", Game.playerScores[0].text);
+        Assert.Equal(51, MapStorage.Instance.GetAllPrefsWithID("Floor").Count);
+        Host.Run(3f);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(UIManager.Instance.ServerMessage.activeSelf);
+        Host.Run(3f);
+        Assert.Contains("Round started 2", Log.ToString());
+        var spawns = MapStorage.Instance.GetAllPrefsWithComponent<SpawnPref>().Select(p => p.Position).ToList();
+        Assert.All(PlayerStorage.Instance.GetPlayerModels(), p =>
+        {
+            Assert.False(p.PlayerControl.IsDead);
+            Assert.Contains(p.PlayerControl.PlayerCoor, spawns);
+        });
+    }
+
+    [Fact]
+    public void SecondDeathWithinQuarterSecondMakesDrawWithoutPoints()
+    {
+        StartMatch();
+        Kill(1, 2, 0);
+        Host.Run(0.1f);
+        Kill(3);
+        Host.Run(2.4f);
+
+        Assert.EndsWith("DRAW", Game.WinText.text);
+        Assert.All(PlayerStorage.Instance.GetPlayerModels(), p => Assert.Equal(0, p.Score));
+    }
+
+    [Fact]
+    public void ReachingWinsNeededEndsMatchBackToSettingsWithScoresReset()
+    {
+        StartMatch();
+        UIManager.Instance.Switch(Layer.MatchSettings, UIAction.Hide);
+        Player(0).Score = 2;
+        Kill(1, 2, 3);
+        Host.Run(2.4f);
+
+        Assert.Equal("Player 1 wins the match!", Game.WinText.text);
+        Assert.True(UIManager.Instance.MatchSettings.activeSelf);
+        Assert.All(PlayerStorage.Instance.GetPlayerModels(), p =>
+        {
+            Assert.Equal(0, p.Score);
+            Assert.False(p.PlayerControl.gameObject.activeSelf);
+        });
+        Host.Run(6f);
+        Assert.DoesNotContain("Round started 2", Log.ToString());
+    }
+
+    [Fact]
+    public void KillsDecideEndsMatchByFragsNotScore()
+    {
+        Config.Instance.KillsDecide = true;
+        StartMatch();
+        Player(0).Score = 2;
+        Player(1).Frags = 3;
+        Kill(1, 2, 3);
+        Host.Run(2.4f);
+
+        Assert.Equal("Player 2 wins the match!", Game.WinText.text);
+        Assert.All(PlayerStorage.Instance.GetPlayerModels(), p => Assert.Equal(0, p.Frags));
+    }
+
+    [Fact]
+    public void F1SuddenDeathBlinksThenTurnsOuterRingIntoInvisibleBlocksKillingPlayersThere()
+    {
+        StartMatch();
+        Put(1, 3, 3);
+        Put(2, 5, 5);
+        Put(3, 3, 5);
+        Press(KeyCode.F1);
+        Assert.True(Game.SuddenDeathLayer.gameObject.activeSelf);
+        Host.Run(0.5f);
+        Assert.False(Game.SuddenDeathLayer.gameObject.activeSelf);
+        Host.Run(2.4f);
+        Assert.True(Has(new Vector2i(1, 7), "Floor"));
+        for (int i = 0; i < 500 && Has(new Vector2i(1, 6), "Floor"); i++)
+        {
+            Host.Frame();
+        }
+
+        for (int x = 1; x <= 9; x++)
+        {
+            for (int y = 1; y <= 7; y++)
+            {
+                var c = new Vector2i(x, y);
+                bool ring = x == 1 || x == 9 || y == 1 || y == 7;
+                Assert.Equal(ring, Has(c, "InvisibleBlock"));
+                Assert.Equal(!ring && (x % 2 == 1 || y % 2 == 1), Has(c, "Floor"));
+            }
+        }
+        Assert.False(Has(new Vector2i(1, 7), "Spawn"));
+        Assert.True(Player(0).PlayerControl.IsDead);
+        Assert.All(new[] { 1, 2, 3 }, i => Assert.False(Player(i).PlayerControl.IsDead));
+    }
+
+    [Fact]
+    public void SuddenDeathStartsOnceWhenMinuteTimerReachesCountdown()
+    {
+        Config.Instance.RoundTime = 1;
+        StartMatch();
+        float left = Game.roundTimer.SecondsLeft;
+        Assert.InRange(left, 55f, 60f);
+        Config.Instance.SecondsLeftCountdownStart = (int)left - 1;
+        Host.Run(0.9f);
+        Assert.DoesNotContain("SUDDEN DEATH!", Log.ToString());
+        Host.Run(1.2f);
+        Assert.True(Game.SuddenDeathLayer.gameObject.activeSelf);
+        Press(KeyCode.F1);
+        Assert.Equal(1, Count(Log.ToString(), "SUDDEN DEATH!"));
+    }
+
+    [Fact]
+    public void TwoPlayersLeftStartSuddenDeath()
+    {
+        StartMatch();
+        Kill(3);
+        Assert.DoesNotContain("SUDDEN DEATH!", Log.ToString());
+        Kill(2);
+        Assert.Contains("SUDDEN DEATH!", Log.ToString());
+        Assert.True(Game.SuddenDeathLayer.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void EscapeLeavesRoundOnlyWhileOneRuns()
+    {
+        Press(KeyCode.Escape);
+        StartMatch();
+        UIManager.Instance.Switch(Layer.MatchSettings, UIAction.Hide);
+        Player(0).Score = 1;
+        Player(1).Frags = 2;
+        Press(KeyCode.Escape);
+
+        Assert.Empty(MapStorage.Instance.MapDictionary);
+        Assert.Equal(0, MapUtility.Instance.WorldContainer.childCount);
+        Assert.All(PlayerStorage.Instance.GetPlayerModels(), p =>
+        {
+            Assert.Equal(0, p.Score + p.Frags);
+            Assert.False(p.PlayerControl.gameObject.activeSelf);
+        });
+        Assert.True(UIManager.Instance.MatchSettings.activeSelf);
+        Assert.False(UIManager.Instance.InGame.activeSelf);
+    }
+
+    [Fact]
+    public void SetPlayerControllerHoldsAllPlayersAndGivesControlBack()
+    {
+        StartMatch();
+        var p1 = Player(0).PlayerControl.transform;
+        var start = p1.position;
+        Game.SetPlayerController(false);
+        Host.SetKey(KeyCode.S, true);
+        Host.Run(0.3f);
+        Pad(1, 0, 0, "A");
+        Assert.Equal(start, p1.position);
+        Assert.Empty(MapStorage.Instance.GetAllPrefsWithID("Bomb"));
+
+        Game.SetPlayerController(true);
+        Host.Run(0.3f);
+        Pad(1, 0, 0, "A");
+        Assert.True(p1.position.z < start.z - 0.5f);
+        Assert.True(Has(Player(1).PlayerControl.PlayerCoor, "Bomb"));
+    }
+}
