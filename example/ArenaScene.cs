@@ -93,16 +93,17 @@ public static class ArenaScene
 
         StartButton = Child(uiManager.MatchSettings, "Start").AddComponent<Button>();
         StartButton.onClick.AddListener(gameManager.StartMatch);
-        var slider = Child(uiManager.MatchSettings, "Rounds");
-        slider.AddComponent<Slider>().maxValue = 9;
-        var field = Child(slider, "Field").AddComponent<InputField>();
+        var slider = Child(uiManager.MatchSettings, "Rounds").AddComponent<Slider>();
+        slider.maxValue = 9;
+        var field = Child(slider.gameObject, "Field").AddComponent<InputField>();
         field.text = "3";
-        slider.AddComponent<SliderToText>().inputfield = field;
-        var unitButton = Child(uiManager.MatchSettings, "Unit");
-        unitButton.AddComponent<Button>();
-        unitButton.AddComponent<ChooseUnitButton>().UnitID = "Bomber";
-        StartButton.selectOnDown = unitButton.GetComponent<Button>();
-        unitButton.GetComponent<Button>().selectOnUp = StartButton;
+        slider.gameObject.AddComponent<SliderToText>().inputfield = field;
+        var unitButton = Child(uiManager.MatchSettings, "Unit").AddComponent<Button>();
+        unitButton.gameObject.AddComponent<ChooseUnitButton>().UnitID = "Bomber";
+        StartButton.selectOnDown = slider;
+        slider.selectOnUp = StartButton;
+        slider.selectOnDown = unitButton;
+        unitButton.selectOnUp = slider;
 
         var players = new GameObject("PlayerStorage").AddComponent<PlayerStorage>();
         players.playerPrefab = prefabs["Player"];

@@ -42,7 +42,28 @@ namespace UnityEngine.UI
         public int value;
     }
 
-    public class Slider : MonoBehaviour
+    // A move selects the neighbour in that direction.
+    public class Selectable : MonoBehaviour, IMoveHandler
+    {
+        public Selectable selectOnUp, selectOnDown, selectOnLeft, selectOnRight;
+
+        public virtual void OnMove(AxisEventData eventData)
+        {
+            Selectable next = eventData.moveDir switch
+            {
+                MoveDirection.Up => selectOnUp,
+                MoveDirection.Down => selectOnDown,
+                MoveDirection.Left => selectOnLeft,
+                MoveDirection.Right => selectOnRight,
+                _ => null
+            };
+            if (next)
+                EventSystem.current.SetSelectedGameObject(next.gameObject);
+        }
+    }
+
+    // Left and right moves step the value by one.
+    public class Slider : Selectable
     {
         public class SliderEvent : UnityEvent<float> { }
 
@@ -63,32 +84,25 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(current);
             }
         }
+
+        public override void OnMove(AxisEventData eventData)
+        {
+            if (eventData.moveDir == MoveDirection.Left || eventData.moveDir == MoveDirection.Right)
+                value += eventData.moveDir == MoveDirection.Left ? -1 : 1;
+            else
+                base.OnMove(eventData);
+        }
     }
 
-    public class Button : MonoBehaviour, ISubmitHandler, IMoveHandler
+    public class Button : Selectable, ISubmitHandler
     {
         public class ButtonClickedEvent : UnityEvent { }
 
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
-        public Button selectOnUp, selectOnDown, selectOnLeft, selectOnRight;
 
         public void OnSubmit(BaseEventData eventData)
         {
             onClick.Invoke();
-        }
-
-        public void OnMove(AxisEventData eventData)
-        {
-            Button next = eventData.moveDir switch
-            {
-                MoveDirection.Up => selectOnUp,
-                MoveDirection.Down => selectOnDown,
-                MoveDirection.Left => selectOnLeft,
-                MoveDirection.Right => selectOnRight,
-                _ => null
-            };
-            if (next)
-                EventSystem.current.SetSelectedGameObject(next.gameObject);
         }
     }
 }

@@ -127,18 +127,28 @@ public class GamepadTests : SceneTest
         }
     }
 
-    [Fact]
-    public void StickMovesSelectionHeldASubmitsOnceBCancels()
+    static void Menu(float sx, float sy)
     {
-        var unit = ArenaScene.StartButton.selectOnDown;
+        Pad(One, sx: sx, sy: sy);
+        Host.Run(0.5f);
+        Pad(One);
+        Host.Run(0.5f);
+    }
+
+    [Fact]
+    public void StickMovesSelectionAndSliderHeldASubmitsOnceBCancels()
+    {
+        var slider = (UnityEngine.UI.Slider)ArenaScene.StartButton.selectOnDown;
+        var unit = (UnityEngine.UI.Button)slider.selectOnDown;
         var cancel = unit.gameObject.AddComponent<Cancel>();
         int clicks = 0;
         unit.onClick.AddListener(() => clicks++);
-        Pad(One, sy: -1);
-        Host.Run(0.5f);
+        Menu(0, -1);
+        Assert.Equal(slider.gameObject, EventSystem.current.currentSelectedGameObject);
+        Menu(1, 0);
+        Assert.Equal("4", slider.GetComponent<SliderToText>().inputfield.text);
+        Menu(0, -1);
         Assert.Equal(unit.gameObject, EventSystem.current.currentSelectedGameObject);
-        Pad(One);
-        Host.Run(0.5f);
         for (int i = 0; i < 5; i++)
         {
             Pad(One, a: true);
