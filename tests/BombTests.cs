@@ -73,7 +73,7 @@ public class BombTests : PlayTest
     {
         StartMatch();
         Clear(V(2, 3), V(3, 3), V(4, 3), V(3, 2), V(3, 4), V(5, 3));
-        Put(0, V(3, 3));
+        Put(0, 3, 3);
         Player(0).Speed = 2;
         Player(0).Bombs = 3;
         Bomb(4, 3);
@@ -94,13 +94,13 @@ public class BombTests : PlayTest
         Player(0).Lives = 2;
         Player(0).Bombs = 2;
         Clear(Row(3));
-        Put(0, V(3, 3));
+        Put(0, 3, 3);
 
         Press(KeyCode.Space);
         Host.Run(2.04f);
         Assert.Equal(1, Player(0).Lives);
         Assert.False(pc.IsDead);
-        Put(0, V(5, 3));
+        Put(0, 5, 3);
         Press(KeyCode.Space);
         Host.Run(2.04f);
         Assert.True(pc.IsDead);
@@ -116,7 +116,7 @@ public class BombTests : PlayTest
     {
         StartMatch();
         Clear(Row(3));
-        Put(0, V(2, 3));
+        Put(0, 2, 3);
         var bomb = Bomb(3, 3, 0);
 
         Press(KeyCode.D);
@@ -134,8 +134,8 @@ public class BombTests : PlayTest
     {
         StartMatch();
         Clear(Row(3));
-        Put(0, V(2, 3));
-        Put(2, V(8, 3));
+        Put(0, 2, 3);
+        Put(2, 8, 3);
         Player(0).Football = true;
         var kicked = Bomb(3, 3, 0);
         var resting = Bomb(6, 3, 0);
@@ -154,8 +154,8 @@ public class BombTests : PlayTest
         Clear(Row(3).Concat(new[] { V(5, 2), V(5, 4) }).ToArray());
         MapUtility.Instance.SpawnCrate(V(5, 4));
         MapUtility.Instance.SpawnPowerUp(PowerUp.Flame, new Vector3(4, 0, 3));
-        Put(0, V(2, 3));
-        Put(2, V(5, 2));
+        Put(0, 2, 3);
+        Put(2, 5, 2);
         Player(0).Football = Player(2).Football = true;
         Player(2).PlayerControl.LookAtCoor = V(5, 3);
         var bomb = Bomb(3, 3, 0);

@@ -21,14 +21,6 @@ public class GamepadTests : SceneTest
         Host.Frame();
     }
 
-    static PlayerControl Put(int i, int x, int y)
-    {
-        var c = Player(i).PlayerControl;
-        c.transform.position = new Vector3(x, 0, y);
-        Host.Frame();
-        return c;
-    }
-
     static int Bombs()
     {
         return MapStorage.Instance.GetAllPrefsWithID("Bomb").Count;

@@ -6,11 +6,6 @@ using static Direction;
 
 public class GridTests : SceneTest
 {
-    static Vector2i V(int x, int y)
-    {
-        return new Vector2i(x, y);
-    }
-
     static MapUtility U => MapUtility.Instance;
     static MapStorage S => MapStorage.Instance;
 

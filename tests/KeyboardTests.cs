@@ -10,7 +10,7 @@ public class KeyboardTests : PlayTest
     {
         StartMatch();
         var pc = Player(0).PlayerControl;
-        Put(0, V(3, 3));
+        Put(0, 3, 3);
         Clear(V(4, 3));
 
         Hold(0.3f, KeyCode.D);
@@ -27,7 +27,7 @@ public class KeyboardTests : PlayTest
         StartMatch();
         var pc = Player(0).PlayerControl;
         Clear(V(3, 3), V(3, 4), V(3, 5));
-        Put(0, V(3, 4));
+        Put(0, 3, 4);
         MapUtility.Instance.SpawnCrate(V(3, 5));
         MapUtility.Instance.SpawnBomb(V(3, 3), Player(1), 0);
 
@@ -45,14 +45,14 @@ public class KeyboardTests : PlayTest
         var pc = Player(0).PlayerControl;
         Player(0).Bombs = 2;
         Clear(Row(3));
-        Put(0, V(3, 3));
+        Put(0, 3, 3);
 
         Press(KeyCode.Space);
         Press(KeyCode.Space);
         Assert.Single(MapStorage.Instance.GetAllPrefsWithID("Bomb"));
-        Put(0, V(5, 3));
+        Put(0, 5, 3);
         Press(KeyCode.Space);
-        Put(0, V(7, 3));
+        Put(0, 7, 3);
         Press(KeyCode.Space);
         Assert.Equal(2, MapStorage.Instance.GetAllPrefsWithID("Bomb").Count);
         Host.Run(2.1f);
@@ -67,7 +67,7 @@ public class KeyboardTests : PlayTest
         StartMatch();
         var pc = Player(0).PlayerControl;
         Clear(V(3, 3), V(4, 3), V(5, 3));
-        Put(0, V(3, 3));
+        Put(0, 3, 3);
         MapUtility.Instance.SpawnCrate(V(4, 3));
         MapUtility.Instance.SpawnCrate(V(5, 3));
 
@@ -86,7 +86,7 @@ public class KeyboardTests : PlayTest
     {
         StartMatch();
         Clear(V(3, 4), V(3, 5));
-        Put(0, V(3, 4));
+        Put(0, 3, 4);
 
         Press(KeyCode.W);
         Press(KeyCode.R);
@@ -99,39 +99,9 @@ public class KeyboardTests : PlayTest
 
 public abstract class PlayTest : SceneTest
 {
-    protected static Vector2i V(int x, int y)
-    {
-        return new Vector2i(x, y);
-    }
-
     protected static Vector2i[] Row(int y)
     {
         return Enumerable.Range(1, 9).Select(x => V(x, y)).ToArray();
-    }
-
-    protected static void Hold(float seconds, params KeyCode[] keys)
-    {
-        foreach (var k in keys)
-        {
-            Host.SetKey(k, true);
-        }
-        Host.Run(seconds);
-        foreach (var k in keys)
-        {
-            Host.SetKey(k, false);
-        }
-        Host.Frame();
-    }
-
-    protected static void Press(params KeyCode[] keys)
-    {
-        Hold(0.02f, keys);
-    }
-
-    protected static void Put(int i, Vector2i c)
-    {
-        Player(i).PlayerControl.transform.position = c.ToVector3XZ();
-        Host.Frame();
     }
 
     protected static void Clear(params Vector2i[] cells)

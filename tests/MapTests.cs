@@ -108,7 +108,7 @@ public class MapTests : PlayTest
         StartMatch();
         var pc = Player(0).PlayerControl;
         Clear(V(4, 3));
-        Put(0, V(3, 3));
+        Put(0, 3, 3);
         Map.Instance.MapAnimator.Animate(MapStorage.Instance.GetMapTileListAsArray(), 0f);
 
         Hold(0.3f, KeyCode.D);

@@ -9,13 +9,6 @@ public abstract class MatchPlayTest : SceneTest
 {
     protected static GameManager Game => GameManager.Instance;
 
-    protected static void Press(KeyCode key)
-    {
-        Host.SetKey(key, true);
-        Host.Frame();
-        Host.SetKey(key, false);
-    }
-
     protected static void Stick(int player, float x, float y, string buttons = "")
     {
         var s = new GamePadState();
@@ -33,11 +26,6 @@ public abstract class MatchPlayTest : SceneTest
         Host.Frame();
         Stick(player, 0, 0);
         Host.Frame();
-    }
-
-    protected static void Put(int player, int x, int y)
-    {
-        Player(player).PlayerControl.transform.position = new Vector3(x, 0, y);
     }
 
     protected static bool Shown(int player, string child)

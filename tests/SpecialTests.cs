@@ -37,10 +37,8 @@ public class SpecialTests : MatchPlayTest
         Player(0).Bombs = 2;
         Press(KeyCode.Space);
         Put(0, 3, 7);
-        Host.Frame();
         Press(KeyCode.Space);
         Put(0, 5, 4);
-        Host.Frame();
         var bombs = MapStorage.Instance.GetAllPrefsWithID("Bomb");
         Assert.Equal(2, bombs.Count);
         Assert.All(bombs, b =>
@@ -87,7 +85,6 @@ public class SpecialTests : MatchPlayTest
         Put(2, 9, 2);
         Put(3, 9, 1);
         Put(0, 9, 3);
-        Host.Frame();
         Pad(1, 0, 0, "X");
 
         Assert.True(Shown(2, "Stunned") && Shown(3, "Stunned"));
