@@ -187,10 +187,6 @@ namespace UnityEngine
             Host.scene.Add(this);
         }
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public Transform transform
         {
             get { return (Transform)components[0]; }
@@ -272,11 +268,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return gameObject.GetComponent<T>();
-        }
-
-        public T[] GetComponents<T>()
-        {
-            return gameObject.GetComponents<T>();
         }
 
         public T GetComponentInChildren<T>()

@@ -11,7 +11,6 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None,
         A,
         D,
         E,
@@ -102,7 +101,7 @@ namespace UnityEngine
         public static Object Load(string path)
         {
             string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".xml");
-            return File.Exists(file) ? new TextAsset(File.ReadAllText(file)) { name = Path.GetFileName(path) } : null;
+            return File.Exists(file) ? new TextAsset(File.ReadAllText(file)) : null;
         }
 
         public static Object[] LoadAll(string path)
