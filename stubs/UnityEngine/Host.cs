@@ -29,7 +29,7 @@ namespace UnityEngine
 
             foreach (var behaviour in Behaviours().Where(b => !b.started))
             {
-                if (Live(behaviour) && !behaviour.started)
+                if (Live(behaviour))
                 {
                     behaviour.started = true;
                     behaviour.Call("Start");
