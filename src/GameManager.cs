@@ -41,7 +41,7 @@ public class GameManager : MonoSingleton<GameManager>
 
 	private void Update ()
     {
-        if (Input.GetKeyDown(KeyCode.F1))
+        if (Input.GetKeyDown(KeyCode.F1) && roundRunning)
         {
             if (suddenDeathRunning)
             {
@@ -53,6 +53,10 @@ public class GameManager : MonoSingleton<GameManager>
         
         if (Input.GetKeyDown(KeyCode.Escape) && roundRunning)
         {
+            StopAllCoroutines();
+            roundRunning = false;
+            suddenDeathRunning = false;
+            SuddenDeathLayer.gameObject.SetActive(false);
             Map.Instance.ResetMap();
             PlayerStorage.Instance.DespawnPlayers();
             PlayerStorage.Instance.ResetPlayers();
@@ -196,11 +200,9 @@ public class GameManager : MonoSingleton<GameManager>
         hasWinner = false;
         foreach (var player in PlayerStorage.Instance.GetPlayerModels())
         {
-            // Equality, not at-least, ends the match, so a score that jumps past WinsNeeded never
-            // counts as a match win.
             if (Config.Instance.KillsDecide)
             {
-                if (player.Frags == Config.Instance.WinsNeeded)
+                if (player.Frags >= Config.Instance.WinsNeeded)
                 {
                     lastplayer = player;
                     hasWinner = true;
@@ -208,7 +210,7 @@ public class GameManager : MonoSingleton<GameManager>
             }
             else
             {
-                if (player.Score == Config.Instance.WinsNeeded)
+                if (player.Score >= Config.Instance.WinsNeeded)
                 {
                     lastplayer = player;
                     hasWinner = true;

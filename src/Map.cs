@@ -65,9 +65,9 @@ public class Map : MonoSingleton<Map>
             Debug.LogWarning("No Map Name set :'(");
             return;
         }
-        // Tiles are placed at height 0; MapAnimator then drops each from Config.SpawnHeight after
-        // its random delay.
-        MapLoader.SpawnHeight = 0f;
+        // Tiles are placed at Config.SpawnHeight and wait there; MapAnimator then drops each to
+        // height 0 after its random delay.
+        MapLoader.SpawnHeight = Config.Instance.SpawnHeight;
         MapLoader.LoadMap(mapName);
         var objList = MapStorage.Instance.GetMapTileListAsArray();
         MapAnimator.Animate(objList, 0f);

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.IO;
 using QuadaTix.Framework;
 
 public class MapLoader
@@ -25,11 +26,15 @@ public class MapLoader
         TextAsset ta = null;
         string path = Application.persistentDataPath + "/maps/" + mapName + ".xml";
 
-        // The bundled resource is used when no saved file exists or when debug is on. Otherwise ta
-        // stays null and the tile system is given no asset.
+        // The bundled resource is used when no saved file exists or when debug is on. Otherwise the
+        // saved file is read in its place.
         if (!DataStorage.Instance.FileExists(path) || GameConfig.Instance.Debug)
         {
             ta = (TextAsset)Resources.Load(Config.MapPath + mapName);
+        }
+        else
+        {
+            ta = new TextAsset(File.ReadAllText(path));
         }
 
         TileManagement.Instance.SetTextAsset(ta);

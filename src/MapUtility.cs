@@ -306,12 +306,14 @@ public class MapUtility : MonoSingleton<MapUtility>
     public Direction GetDirectionRelativeToAnotherDirection(Direction direction1, Direction direction2)
     {
         // Relies on the numeric Direction values; -1, 0, 1 and 2 are the values
-        // GetOppositeDirection maps. A difference below -1 wraps by 4, so 0 - 2 = -2 becomes 2,
-        // and then 0 and 2 are swapped.
+        // GetOppositeDirection maps. A difference below -1 or above 2 wraps by 4, so 0 - 2 = -2
+        // becomes 2, and then 0 and 2 are swapped.
         int val = direction1 - direction2;
 
         if (val < -1)
             val += 4;
+        else if (val > 2)
+            val -= 4;
 
         if (val == 0)
             val = 2;

@@ -188,6 +188,9 @@ public class PlayerControl : MonoBehaviour
         // it off.
         GamePad.SetVibration((PlayerIndex)playerModel.ControllerID, 0.0f, 0.0f);
         lastDieCoor = Vector2i.zero;
+        lookAtCoor = Vector2i.zero;
+        isStunned = false;
+        transform.Find("Stunned").gameObject.SetActive(false);
         // Reset UI
         ShowActionIndicator(true, 0);
         ShowActionIndicator(true, 1);
@@ -319,12 +322,16 @@ public class PlayerControl : MonoBehaviour
     void CheckForDamage()
     {
         // lastDieCoor stops one explosion tile from hitting again every frame while the player
-        // stands on it. It is set after each hit and cleared in GetDamage, so a later hit on the
-        // same tile counts again.
+        // stands on it. It is set after each hit and cleared once the tile holds no explosion, so a
+        // later hit on the same tile counts again.
         if (MonoSingleton<MapUtility>.Instance.CheckIDOnCoor(playerCoor, "Explosion") && lastDieCoor != playerCoor)
         {
             GetDamage(Singleton<MapStorage>.Instance.GetPrefAtCoor(playerCoor, "Explosion").GetComponent<Explosion>().Player);
             lastDieCoor = playerCoor;
+        }
+        else if (!MonoSingleton<MapUtility>.Instance.CheckIDOnCoor(playerCoor, "Explosion"))
+        {
+            lastDieCoor = Vector2i.zero;
         }
 
         // A tile with no "Floor" kills at once, unless the player was just hit on that same tile.
@@ -1075,6 +1082,7 @@ public class PlayerControl : MonoBehaviour
     private IEnumerator Deactivate()
     {
         yield return new WaitForSeconds(1.0f);
+        GamePad.SetVibration((PlayerIndex)playerModel.ControllerID, 0.0f, 0.0f);
         gameObject.SetActive(false);
     }
 

@@ -46,8 +46,6 @@ public class XinputToEventSystem : MonoBehaviour {
 		{
 			currentAxis = new UnityEngine.EventSystems.AxisEventData (UnityEngine.EventSystems.EventSystem.current);
 			currentEvent= new UnityEngine.EventSystems.BaseEventData(UnityEngine.EventSystems.EventSystem.current);
-			// A and B are sent to this object, which is only refreshed when the timer runs out. If
-			// the selection changes in between, presses still go to the old object.
 			currentButton = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
 
 			// The X and Y checks are separate, so a diagonal push sends two moves in one window.
@@ -84,14 +82,14 @@ public class XinputToEventSystem : MonoBehaviour {
 		//The State only has the button be pressed once until you let go of it and press it again
 		if(state.Buttons.A == ButtonState.Pressed && prevState.Buttons.A == ButtonState.Released)
 		{
-			UnityEngine.EventSystems.ExecuteEvents.Execute<UnityEngine.EventSystems.ISubmitHandler>(currentButton, currentEvent, UnityEngine.EventSystems.ExecuteEvents.submitHandler);
+			UnityEngine.EventSystems.ExecuteEvents.Execute<UnityEngine.EventSystems.ISubmitHandler>(UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject, currentEvent, UnityEngine.EventSystems.ExecuteEvents.submitHandler);
 		}
 
 		//This is the proper way to control with Xbox Stuff
 		//The State only has the button be pressed once until you let go of it and press it again
 		if(state.Buttons.B == ButtonState.Pressed && prevState.Buttons.B == ButtonState.Released)
 		{
-			UnityEngine.EventSystems.ExecuteEvents.Execute<UnityEngine.EventSystems.ICancelHandler>(currentButton, currentEvent, UnityEngine.EventSystems.ExecuteEvents.cancelHandler);
+			UnityEngine.EventSystems.ExecuteEvents.Execute<UnityEngine.EventSystems.ICancelHandler>(UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject, currentEvent, UnityEngine.EventSystems.ExecuteEvents.cancelHandler);
 		}
 	}
 }

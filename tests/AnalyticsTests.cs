@@ -81,6 +81,7 @@ public class AnalyticsTests : SceneTest
         t.ProductHash = "";
         t.Init();
         Assert.Contains("Warning: Tiny Lytics: Product Hash not set", Log.ToString());
+        t.GameplayEvent("a", 1);
         Assert.Equal(n, ArenaScene.Analytics.Records.Count);
         var id = TinyLytics.UserHash;
         Reply(t, "ok");

@@ -100,7 +100,7 @@ public class BombTests : PlayTest
         Host.Run(2.04f);
         Assert.Equal(1, Player(0).Lives);
         Assert.False(pc.IsDead);
-        Put(0, 5, 3);
+        Host.Run(0.5f);
         Press(KeyCode.Space);
         Host.Run(2.04f);
         Assert.True(pc.IsDead);

@@ -98,6 +98,8 @@ public class GamepadTests : SceneTest
         Host.Run(0.1f);
         Assert.True(Player(1).PlayerControl.IsDead);
         Assert.Equal((1f, 1f), GamePad.GetVibration(Two));
+        Host.Run(1.1f);
+        Assert.Equal((0f, 0f), GamePad.GetVibration(Two));
     }
 
     [Fact]
@@ -135,7 +137,13 @@ public class GamepadTests : SceneTest
         var cancel = unit.gameObject.AddComponent<Cancel>();
         int clicks = 0;
         unit.onClick.AddListener(() => clicks++);
-        Menu(0, -1);
+        for (int i = 0; i < 30 && EventSystem.current.currentSelectedGameObject != slider.gameObject; i++)
+        {
+            Pad(One, sy: -1);
+        }
+        Pad(One, a: true);
+        Pad(One);
+        Host.Run(0.5f);
         Assert.Equal(slider.gameObject, EventSystem.current.currentSelectedGameObject);
         Menu(1, 0);
         Assert.Equal("4", slider.GetComponent<SliderToText>().inputfield.text);

@@ -62,6 +62,7 @@ public class GridTests : SceneTest
         Assert.Equal(Bottom, U.GetDirectionRelativeToAnotherDirection(Top, Top));
         Assert.Equal(Top, U.GetDirectionRelativeToAnotherDirection(Top, Bottom));
         Assert.Equal(Left, U.GetDirectionRelativeToAnotherDirection(Left, Top));
+        Assert.Equal(Left, U.GetDirectionRelativeToAnotherDirection(Bottom, Left));
         Assert.Equal(new[] { Bottom, Top, Right, Left, None }, new[] { Top, Bottom, Left, Right, None }.Select(U.GetOppositeDirection));
     }
 

@@ -64,17 +64,17 @@ public class MapTests : PlayTest
     }
 
     [Fact]
-    public void SavedMapFileKeepsTheResourceOutUnlessDebug()
+    public void SavedMapFileTakesTheResourcesPlaceUnlessDebug()
     {
         string file = Application.persistentDataPath + "/maps/Arena.xml";
         Directory.CreateDirectory(Path.GetDirectoryName(file));
-        File.WriteAllText(file, "<TileCollection />");
+        File.WriteAllText(file, "<TileCollection><Tiles><Tile><ID>Wall</ID><Position><x>2</x><z>1</z></Position></Tile></Tiles></TileCollection>");
         try
         {
             Map.Instance.ResetMap();
             Map.Instance.BuildMap("Arena");
-            Assert.Contains("Warning: TileManagement: no map asset", Log.ToString());
-            Assert.Empty(MapStorage.Instance.MapTileList);
+            Assert.Single(MapStorage.Instance.MapTileList);
+            Assert.True(Has(V(2, 1), "Wall"));
 
             GameConfig.Instance.Debug = true;
             Map.Instance.BuildMap("Arena");
@@ -94,7 +94,7 @@ public class MapTests : PlayTest
 
         var tiles = MapStorage.Instance.GetMapTileListAsArray();
         Assert.True(Map.Instance.MapAnimator.IsAnimating);
-        Assert.Contains(tiles, t => t.position.y > 0);
+        Assert.All(tiles, t => Assert.True(t.position.y > 0));
         Assert.DoesNotContain("Round started", Log.ToString());
         Host.Run(1f);
         Assert.False(Map.Instance.MapAnimator.IsAnimating);

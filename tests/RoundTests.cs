@@ -114,7 +114,7 @@ public class RoundTests : MatchPlayTest
         Config.Instance.KillsDecide = true;
         StartMatch();
         Player(0).Score = 2;
-        Player(1).Frags = 3;
+        Player(1).Frags = 4;
         Kill(1, 2, 3);
         Host.Run(2.4f);
 
@@ -183,10 +183,15 @@ public class RoundTests : MatchPlayTest
     }
 
     [Fact]
-    public void EscapeLeavesRoundOnlyWhileOneRuns()
+    public void EscapeAndF1ActOnlyWhileARoundRuns()
     {
+        Press(KeyCode.F1);
+        ArenaScene.StartButton.onClick.Invoke();
         Press(KeyCode.Escape);
-        StartMatch();
+        Host.Run(2f);
+        Assert.DoesNotContain("SUDDEN DEATH!", Log.ToString());
+        Assert.Equal(51, MapStorage.Instance.GetAllPrefsWithID("Floor").Count);
+        Assert.Contains("Round started 1", Log.ToString());
         UIManager.Instance.Switch(Layer.MatchSettings, UIAction.Hide);
         Player(0).Score = 1;
         Player(1).Frags = 2;
@@ -201,6 +206,44 @@ public class RoundTests : MatchPlayTest
         });
         Assert.True(UIManager.Instance.MatchSettings.activeSelf);
         Assert.False(UIManager.Instance.InGame.activeSelf);
+    }
+
+    [Fact]
+    public void EscapeStopsSuddenDeathAndPendingRoundEnd()
+    {
+        StartMatch();
+        Press(KeyCode.F1);
+        Host.Run(3.5f);
+        Press(KeyCode.Escape);
+        Assert.False(Game.SuddenDeathLayer.gameObject.activeSelf);
+        StartMatch();
+        Host.Run(1f);
+        Assert.Equal(51, MapStorage.Instance.GetAllPrefsWithID("Floor").Count);
+        Kill(3, 2);
+        Assert.Equal(2, Count(Log.ToString(), "SUDDEN DEATH!"));
+        Kill(1);
+        Press(KeyCode.Escape);
+        Host.Run(6f);
+        Assert.DoesNotContain("rebuild map", Log.ToString());
+        Assert.DoesNotContain("Error", Log.ToString());
+    }
+
+    [Fact]
+    public void NextRoundForgetsFacingAndStun()
+    {
+        StartMatch();
+        var control = Player(0).PlayerControl;
+        control.LookAtCoor = V(5, 4);
+        control.StunPlayer();
+        Kill(0, 1, 2);
+        Host.Run(8.4f);
+        Assert.Contains("Round started 2", Log.ToString());
+
+        Press(KeyCode.R);
+        Assert.Empty(MapStorage.Instance.GetAllPrefsWithID("SpecialBox"));
+        Assert.False(Shown(0, "Stunned"));
+        Press(KeyCode.Space);
+        Assert.True(Has(control.PlayerCoor, "Bomb"));
     }
 
     [Fact]

@@ -77,6 +77,7 @@ namespace QuadaTix.TinyLytics
 			if(ProductHash == string.Empty)
 			{
 				Debug.LogWarning("Tiny Lytics: Product Hash not set. Please use SetHash(XXX) or use Init(XXX).");
+				IsRunning = false;
 				return;
 			}
 
