@@ -49,6 +49,10 @@ public static class ArenaScene
         config.ShieldDuration = 3f;
         config.ShieldCoolDown = 5f;
         config.PlayerStunDuration = 2f;
+        foreach (PowerUp powerUp in System.Enum.GetValues(typeof(PowerUp)))
+        {
+            config.powerUpSprites.Add(new Sprite());
+        }
         new GameObject("GameConfig").AddComponent<GameConfig>();
 
         var world = new GameObject("World").transform;
@@ -93,6 +97,7 @@ public static class ArenaScene
 
         StartButton = Child(uiManager.MatchSettings, "Start").AddComponent<Button>();
         StartButton.onClick.AddListener(gameManager.StartMatch);
+        StartButton.onClick.AddListener(() => uiManager.Switch(Layer.MatchSettings, UIAction.Hide));
         var slider = Child(uiManager.MatchSettings, "Rounds").AddComponent<Slider>();
         slider.maxValue = 9;
         var field = Child(slider.gameObject, "Field").AddComponent<InputField>();

@@ -4,6 +4,8 @@ using System;
 using System.Linq;
 using QuadaTix.Framework;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using XInputDotNetPure;
 
 public static class Program
@@ -25,7 +27,8 @@ public static class Program
             switch (words[0])
             {
                 case "start":
-                    ArenaScene.StartButton.onClick.Invoke();
+                    // A click: a hidden button takes none.
+                    ExecuteEvents.Execute(ArenaScene.StartButton.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
                     Host.Frame();
                     break;
                 case "wait":
@@ -78,13 +81,14 @@ public static class Program
     }
 
     // One character a cell: # wall, + crate, o bomb, * explosion, P power-up, . floor, digits for
-    // players; then the score texts.
+    // players; then the texts.
     static void PrintBoard()
     {
         var cells = MapStorage.Instance.MapDictionary.Where(pair => pair.Value.Count > 0).ToList();
         if (cells.Count == 0)
         {
             Console.WriteLine("(no map)");
+            PrintTexts();
             return;
         }
         var players = PlayerStorage.Instance.GetPlayerModels();
@@ -106,6 +110,12 @@ public static class Program
             }
             Console.WriteLine(row);
         }
+        PrintTexts();
+    }
+
+    // The score texts shown, then the message if one shows, then the settings if they show.
+    static void PrintTexts()
+    {
         foreach (var text in GameManager.Instance.playerScores.Where(t => t.gameObject.activeInHierarchy))
         {
             Console.WriteLine(text.text);
@@ -113,6 +123,11 @@ public static class Program
         if (GameManager.Instance.WinText.gameObject.activeInHierarchy)
         {
             Console.WriteLine(GameManager.Instance.WinText.text);
+        }
+        if (UIManager.Instance.MatchSettings.activeSelf)
+        {
+            var rounds = ArenaScene.StartButton.transform.parent.Find("Rounds").GetComponentInChildren<InputField>();
+            Console.WriteLine("settings: " + EventSystem.current.currentSelectedGameObject.name + " selected, Rounds " + rounds.text);
         }
     }
 }

@@ -33,6 +33,6 @@ public class Config : MonoSingleton<Config>
 
     public Sprite GetSpriteOfPowerUp(PowerUp powerUp)
     {
-        return (int)powerUp < powerUpSprites.Count ? powerUpSprites[(int)powerUp] : null;
+        return powerUpSprites[(int)powerUp];
     }
 }

@@ -1,9 +1,13 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using QuadaTix.Framework;
 using UnityEngine;
 using Xunit;
 
-public class MatchTests : SceneTest
+public class MatchTests : MatchPlayTest
 {
     [Fact]
     public void StartBuildsArenaAndSpawnsFourPlayersOnSpawnCells()
@@ -16,5 +20,44 @@ public class MatchTests : SceneTest
         Assert.True(UIManager.Instance.InGame.activeSelf);
         Assert.Equal("Player 1 - 0 (0)", GameManager.Instance.playerScores[0].text);
         Assert.Contains("Round started 1", Log.ToString());
+    }
+
+    // The start's standard input: its lines, with the test's own steps run before the line after them.
+    class Script : TextReader
+    {
+        readonly Queue<object> steps;
+
+        public Script(params object[] steps)
+        {
+            this.steps = new Queue<object>(steps);
+        }
+
+        public override string ReadLine()
+        {
+            while (steps.Count > 0 && steps.Peek() is Action step)
+            {
+                steps.Dequeue();
+                step();
+            }
+            return steps.Count > 0 ? (string)steps.Dequeue() : null;
+        }
+    }
+
+    [Fact]
+    public void StartHidesTheSettingsSoNothingRestartsAndBoardShowsTheMatchEnd()
+    {
+        Action lastWinDecides = () =>
+        {
+            Player(0).Score = 2;
+            Kill(1, 2, 3);
+        };
+        Host.Reset();
+        Console.SetIn(new Script("start", "wait 0.5", "start", "wait 2", "pad 1 A 0.1", lastWinDecides, "wait 2.4", "board"));
+        Program.Main();
+
+        string log = Log.ToString();
+        Assert.Single(Regex.Matches(log, "Round started"));
+        Assert.DoesNotContain("Error", log);
+        Assert.Contains("(no map)\nPlayer 1 wins the match!", log);
     }
 }

@@ -92,7 +92,6 @@ public class RoundTests : MatchPlayTest
     public void ReachingWinsNeededEndsMatchBackToSettingsWithScoresReset()
     {
         StartMatch();
-        UIManager.Instance.Switch(Layer.MatchSettings, UIAction.Hide);
         Player(0).Score = 2;
         Kill(1, 2, 3);
         Host.Run(2.4f);
@@ -192,7 +191,6 @@ public class RoundTests : MatchPlayTest
         Assert.DoesNotContain("SUDDEN DEATH!", Log.ToString());
         Assert.Equal(51, MapStorage.Instance.GetAllPrefsWithID("Floor").Count);
         Assert.Contains("Round started 1", Log.ToString());
-        UIManager.Instance.Switch(Layer.MatchSettings, UIAction.Hide);
         Player(0).Score = 1;
         Player(1).Frags = 2;
         Press(KeyCode.Escape);
