@@ -25,7 +25,9 @@ public class PlayerModel
     public bool Shield;
     public bool Remote;
 
-    // Puts the round values back.
+    /// <summary>
+    /// Puts the round values back.
+    /// </summary>
     public void Reset()
     {
         Lives = 1;

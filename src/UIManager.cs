@@ -9,7 +9,19 @@ public class UIManager : MonoSingleton<UIManager>
 
     public void Switch(Layer layer, UIAction action)
     {
-        GameObject target = layer == Layer.MatchSettings ? MatchSettings : layer == Layer.InGame ? InGame : ServerMessage;
+        GameObject target;
+        switch (layer)
+        {
+            case Layer.MatchSettings:
+                target = MatchSettings;
+                break;
+            case Layer.InGame:
+                target = InGame;
+                break;
+            default:
+                target = ServerMessage;
+                break;
+        }
         target.SetActive(action == UIAction.Show);
     }
 }

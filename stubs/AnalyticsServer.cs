@@ -9,7 +9,21 @@ using System.Threading;
 
 public class AnalyticsServer
 {
-    public record Record(string User, string Action, string Key, string Value);
+    public class Record
+    {
+        public Record(string user, string action, string key, string value)
+        {
+            User = user;
+            Action = action;
+            Key = key;
+            Value = value;
+        }
+
+        public string User { get; }
+        public string Action { get; }
+        public string Key { get; }
+        public string Value { get; }
+    }
 
     const string IdChars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
 
@@ -21,7 +35,13 @@ public class AnalyticsServer
 
     public List<Record> Records
     {
-        get { lock (records) return new List<Record>(records); }
+        get
+        {
+            lock (records)
+            {
+                return new List<Record>(records);
+            }
+        }
     }
 
     public static AnalyticsServer Start()
@@ -37,23 +57,29 @@ public class AnalyticsServer
     {
         while (true)
         {
-            using TcpClient client = listener.AcceptTcpClient();
-            // A broken request or a client gone away must not end the server thread.
-            try
+            using (TcpClient client = listener.AcceptTcpClient())
             {
-                NetworkStream stream = client.GetStream();
-                StreamReader reader = new StreamReader(stream, Encoding.ASCII);
-                // The target is a path or, from a proxy client, an absolute URL.
-                Uri uri = new Uri(new Uri("http://localhost"), reader.ReadLine().Split(' ')[1]);
-                while (reader.ReadLine() is { Length: > 0 }) { }
-                string body = Answer(uri);
-                byte[] content = Encoding.UTF8.GetBytes(body ?? "");
-                string head = (body == null ? "HTTP/1.1 404 Not Found" : "HTTP/1.1 200 OK")
-                    + "\r\nContent-Length: " + content.Length + "\r\nConnection: close\r\n\r\n";
-                stream.Write(Encoding.ASCII.GetBytes(head));
-                stream.Write(content);
+                // A broken request or a client gone away must not end the server thread.
+                try
+                {
+                    NetworkStream stream = client.GetStream();
+                    StreamReader reader = new StreamReader(stream, Encoding.ASCII);
+                    // The target is a path or, from a proxy client, an absolute URL.
+                    Uri uri = new Uri(new Uri("http://localhost"), reader.ReadLine().Split(' ')[1]);
+                    while (!string.IsNullOrEmpty(reader.ReadLine()))
+                    {
+                    }
+                    string body = Answer(uri);
+                    byte[] content = Encoding.UTF8.GetBytes(body ?? "");
+                    string head = (body == null ? "HTTP/1.1 404 Not Found" : "HTTP/1.1 200 OK")
+                        + "\r\nContent-Length: " + content.Length + "\r\nConnection: close\r\n\r\n";
+                    stream.Write(Encoding.ASCII.GetBytes(head));
+                    stream.Write(content);
+                }
+                catch (Exception)
+                {
+                }
             }
-            catch (Exception) { }
         }
     }
 
@@ -66,7 +92,9 @@ public class AnalyticsServer
             int eq = pair.IndexOf('=');
             // Unescaping leaves '+' as it is, so Base64 values survive.
             if (eq > 0)
+            {
                 query[pair.Substring(0, eq)] = Uri.UnescapeDataString(pair.Substring(eq + 1));
+            }
         }
 
         if (uri.AbsolutePath == "/data/createUser")
@@ -75,15 +103,20 @@ public class AnalyticsServer
             users.Add(id);
             return "{\"user\":\"" + id + "\"}";
         }
-        if (!(uri.AbsolutePath is "/data/data" or "/data/userdata" or "/data/payment")
+        string path = uri.AbsolutePath;
+        if (!(path == "/data/data" || path == "/data/userdata" || path == "/data/payment")
             || !users.Contains(query.GetValueOrDefault("user", "")) || !query.ContainsKey("val"))
+        {
             return null;
+        }
 
         string action = uri.AbsolutePath.Substring(6);
         Record record = new Record(query["user"], action, query.GetValueOrDefault("key"),
             Encoding.UTF8.GetString(Convert.FromBase64String(query["val"])));
         lock (records)
+        {
             records.Add(record);
+        }
         Console.WriteLine("analytics: " + record.User + " " + action + " " + record.Key + "=" + record.Value);
         return "ok";
     }

@@ -26,19 +26,31 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        public BaseEventData(EventSystem eventSystem) { }
+        public BaseEventData(EventSystem eventSystem)
+        {
+        }
     }
 
     public class AxisEventData : BaseEventData
     {
         public MoveDirection moveDir;
 
-        public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public AxisEventData(EventSystem eventSystem) : base(eventSystem)
+        {
+        }
     }
 
-    public enum MoveDirection { Left, Up, Right, Down, None }
+    public enum MoveDirection
+    {
+        Left,
+        Up,
+        Right,
+        Down
+    }
 
-    public interface IEventSystemHandler { }
+    public interface IEventSystemHandler
+    {
+    }
 
     public interface IMoveHandler : IEventSystemHandler
     {
@@ -67,12 +79,16 @@ namespace UnityEngine.EventSystems
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
         {
             if (target == null)
+            {
                 return false;
+            }
             bool handled = false;
             foreach (T handler in target.GetComponents<T>())
             {
                 if (handler is Behaviour b && !(b.enabled && b.gameObject.activeInHierarchy))
+                {
                     continue;
+                }
                 functor(handler, eventData);
                 handled = true;
             }

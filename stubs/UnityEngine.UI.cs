@@ -42,30 +42,36 @@ namespace UnityEngine.UI
         public int value;
     }
 
-    // A move selects the neighbour in that direction.
+    // An up or down move selects the neighbour in that direction.
     public class Selectable : MonoBehaviour, IMoveHandler
     {
-        public Selectable selectOnUp, selectOnDown, selectOnLeft, selectOnRight;
+        public Selectable selectOnUp, selectOnDown;
 
         public virtual void OnMove(AxisEventData eventData)
         {
-            Selectable next = eventData.moveDir switch
+            Selectable next = null;
+            switch (eventData.moveDir)
             {
-                MoveDirection.Up => selectOnUp,
-                MoveDirection.Down => selectOnDown,
-                MoveDirection.Left => selectOnLeft,
-                MoveDirection.Right => selectOnRight,
-                _ => null
-            };
+                case MoveDirection.Up:
+                    next = selectOnUp;
+                    break;
+                case MoveDirection.Down:
+                    next = selectOnDown;
+                    break;
+            }
             if (next)
+            {
                 EventSystem.current.SetSelectedGameObject(next.gameObject);
+            }
         }
     }
 
     // Left and right moves step the value by one.
     public class Slider : Selectable
     {
-        public class SliderEvent : UnityEvent<float> { }
+        public class SliderEvent : UnityEvent<float>
+        {
+        }
 
         public float minValue;
         public float maxValue = 1f;
@@ -74,12 +80,17 @@ namespace UnityEngine.UI
 
         public float value
         {
-            get { return current; }
+            get
+            {
+                return current;
+            }
             set
             {
                 float clamped = Math.Max(minValue, Math.Min(maxValue, value));
                 if (clamped == current)
+                {
                     return;
+                }
                 current = clamped;
                 onValueChanged.Invoke(current);
             }
@@ -88,15 +99,21 @@ namespace UnityEngine.UI
         public override void OnMove(AxisEventData eventData)
         {
             if (eventData.moveDir == MoveDirection.Left || eventData.moveDir == MoveDirection.Right)
+            {
                 value += eventData.moveDir == MoveDirection.Left ? -1 : 1;
+            }
             else
+            {
                 base.OnMove(eventData);
+            }
         }
     }
 
     public class Button : Selectable, ISubmitHandler
     {
-        public class ButtonClickedEvent : UnityEvent { }
+        public class ButtonClickedEvent : UnityEvent
+        {
+        }
 
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
 

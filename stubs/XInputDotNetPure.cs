@@ -3,9 +3,19 @@ using System;
 
 namespace XInputDotNetPure
 {
-    public enum PlayerIndex { One, Two, Three, Four }
+    public enum PlayerIndex
+    {
+        One,
+        Two,
+        Three,
+        Four
+    }
 
-    public enum ButtonState { Released, Pressed }
+    public enum ButtonState
+    {
+        Released,
+        Pressed
+    }
 
     public struct GamePadButtons
     {

@@ -16,15 +16,52 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
-        public static Vector3 one { get { return new Vector3(1, 1, 1); } }
-        public static Vector3 up { get { return new Vector3(0, 1, 0); } }
-        public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
-        public static Vector3 right { get { return new Vector3(1, 0, 0); } }
+        public static Vector3 zero
+        {
+            get
+            {
+                return new Vector3(0, 0, 0);
+            }
+        }
+
+        public static Vector3 one
+        {
+            get
+            {
+                return new Vector3(1, 1, 1);
+            }
+        }
+
+        public static Vector3 up
+        {
+            get
+            {
+                return new Vector3(0, 1, 0);
+            }
+        }
+
+        public static Vector3 forward
+        {
+            get
+            {
+                return new Vector3(0, 0, 1);
+            }
+        }
+
+        public static Vector3 right
+        {
+            get
+            {
+                return new Vector3(1, 0, 0);
+            }
+        }
 
         public float magnitude
         {
-            get { return (float)Math.Sqrt(x * x + y * y + z * z); }
+            get
+            {
+                return (float)Math.Sqrt(x * x + y * y + z * z);
+            }
         }
 
         public void Normalize()
@@ -45,17 +82,50 @@ namespace UnityEngine
             return distance <= maxDistanceDelta || distance == 0 ? target : current + delta / distance * maxDistanceDelta;
         }
 
-        public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
-        public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-        public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
-        public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-        public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
-        public static bool operator ==(Vector3 a, Vector3 b) { return a.x == b.x && a.y == b.y && a.z == b.z; }
-        public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
+        public static Vector3 operator +(Vector3 a, Vector3 b)
+        {
+            return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
+        }
 
-        public override bool Equals(object other) { return other is Vector3 v && this == v; }
-        public override int GetHashCode() { return HashCode.Combine(x, y, z); }
-        public override string ToString() { return "(" + x.ToString("F2") + ", " + y.ToString("F2") + ", " + z.ToString("F2") + ")"; }
+        public static Vector3 operator -(Vector3 a, Vector3 b)
+        {
+            return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
+        }
+
+        public static Vector3 operator -(Vector3 a)
+        {
+            return new Vector3(-a.x, -a.y, -a.z);
+        }
+
+        public static Vector3 operator *(Vector3 a, float d)
+        {
+            return new Vector3(a.x * d, a.y * d, a.z * d);
+        }
+
+        public static Vector3 operator /(Vector3 a, float d)
+        {
+            return new Vector3(a.x / d, a.y / d, a.z / d);
+        }
+
+        public static bool operator ==(Vector3 a, Vector3 b)
+        {
+            return a.x == b.x && a.y == b.y && a.z == b.z;
+        }
+
+        public static bool operator !=(Vector3 a, Vector3 b)
+        {
+            return !(a == b);
+        }
+
+        public override bool Equals(object other)
+        {
+            return other is Vector3 v && this == v;
+        }
+
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(x, y, z);
+        }
     }
 
     public struct Vector2
@@ -85,7 +155,13 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public static Quaternion identity { get { return new Quaternion(0, 0, 0, 1); } }
+        public static Quaternion identity
+        {
+            get
+            {
+                return new Quaternion(0, 0, 0, 1);
+            }
+        }
 
         public static Quaternion Inverse(Quaternion q)
         {
@@ -150,13 +226,61 @@ namespace UnityEngine
             this.a = a;
         }
 
-        public static Color red { get { return new Color(1, 0, 0); } }
-        public static Color green { get { return new Color(0, 1, 0); } }
-        public static Color blue { get { return new Color(0, 0, 1); } }
-        public static Color yellow { get { return new Color(1, 0.92f, 0.016f); } }
-        public static Color cyan { get { return new Color(0, 1, 1); } }
-        public static Color magenta { get { return new Color(1, 0, 1); } }
-        public static Color white { get { return new Color(1, 1, 1); } }
+        public static Color red
+        {
+            get
+            {
+                return new Color(1, 0, 0);
+            }
+        }
+
+        public static Color green
+        {
+            get
+            {
+                return new Color(0, 1, 0);
+            }
+        }
+
+        public static Color blue
+        {
+            get
+            {
+                return new Color(0, 0, 1);
+            }
+        }
+
+        public static Color yellow
+        {
+            get
+            {
+                return new Color(1, 0.92f, 0.016f);
+            }
+        }
+
+        public static Color cyan
+        {
+            get
+            {
+                return new Color(0, 1, 1);
+            }
+        }
+
+        public static Color magenta
+        {
+            get
+            {
+                return new Color(1, 0, 1);
+            }
+        }
+
+        public static Color white
+        {
+            get
+            {
+                return new Color(1, 1, 1);
+            }
+        }
 
         public static Color operator *(Color c, float d)
         {
@@ -183,10 +307,25 @@ namespace UnityEngine
     {
         public const float PI = (float)Math.PI;
 
-        public static int Abs(int value) { return Math.Abs(value); }
-        public static float Abs(float value) { return Math.Abs(value); }
-        public static float Sin(float f) { return (float)Math.Sin(f); }
-        public static float Clamp01(float value) { return Math.Clamp(value, 0f, 1f); }
+        public static int Abs(int value)
+        {
+            return Math.Abs(value);
+        }
+
+        public static float Abs(float value)
+        {
+            return Math.Abs(value);
+        }
+
+        public static float Sin(float f)
+        {
+            return (float)Math.Sin(f);
+        }
+
+        public static float Clamp01(float value)
+        {
+            return Math.Clamp(value, 0f, 1f);
+        }
     }
 
     public static class Random
@@ -198,7 +337,7 @@ namespace UnityEngine
             random = new System.Random(seed);
         }
 
-        // The maximum is exclusive for whole numbers and inclusive for floats.
+        // The maximum is exclusive for whole numbers; a float lands in [min, max), max only by rounding.
         public static int Range(int min, int max)
         {
             return max > min ? random.Next(min, max) : min;

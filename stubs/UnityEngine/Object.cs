@@ -21,8 +21,14 @@ namespace UnityEngine
         // A component goes by its GameObject's name.
         public string name
         {
-            get { return this is Component component ? component.gameObject.name : name_; }
-            set { name_ = value; }
+            get
+            {
+                return this is Component component ? component.gameObject.name : name_;
+            }
+            set
+            {
+                name_ = value;
+            }
         }
 
         public static bool operator ==(Object a, Object b)
@@ -189,17 +195,26 @@ namespace UnityEngine
 
         public Transform transform
         {
-            get { return (Transform)components[0]; }
+            get
+            {
+                return (Transform)components[0];
+            }
         }
 
         public bool activeSelf
         {
-            get { return activeSelf_; }
+            get
+            {
+                return activeSelf_;
+            }
         }
 
         public bool activeInHierarchy
         {
-            get { return activeSelf_ && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
+            get
+            {
+                return activeSelf_ && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+            }
         }
 
         public void SetActive(bool value)
@@ -262,7 +277,10 @@ namespace UnityEngine
 
         public Transform transform
         {
-            get { return gameObject.transform; }
+            get
+            {
+                return gameObject.transform;
+            }
         }
 
         public T GetComponent<T>()
@@ -287,8 +305,14 @@ namespace UnityEngine
 
         public bool enabled
         {
-            get { return enabled_; }
-            set { enabled_ = value; }
+            get
+            {
+                return enabled_;
+            }
+            set
+            {
+                enabled_ = value;
+            }
         }
     }
 
@@ -368,7 +392,10 @@ namespace UnityEngine
 
         internal bool Ready
         {
-            get { return Host.frameCount >= resumeFrame && (realtime ? Time.unscaledTime : Time.time) >= resumeTime - 1e-6; }
+            get
+            {
+                return Host.frameCount >= resumeFrame && (realtime ? Time.unscaledTime : Time.time) >= resumeTime - 1e-6;
+            }
         }
 
         internal void Step()

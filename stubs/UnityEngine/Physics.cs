@@ -8,9 +8,7 @@ namespace UnityEngine
 {
     public enum QueryTriggerInteraction
     {
-        UseGlobal,
-        Ignore,
-        Collide
+        Ignore
     }
 
     [Flags]
@@ -28,12 +26,18 @@ namespace UnityEngine
 
         internal Vector3 Min
         {
-            get { return transform.position + center - Scaled / 2; }
+            get
+            {
+                return transform.position + center - Scaled / 2;
+            }
         }
 
         internal Vector3 Scaled
         {
-            get { return new Vector3(size.x * transform.localScale.x, size.y * transform.localScale.y, size.z * transform.localScale.z); }
+            get
+            {
+                return new Vector3(size.x * transform.localScale.x, size.y * transform.localScale.y, size.z * transform.localScale.z);
+            }
         }
     }
 
@@ -45,7 +49,10 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get { return transform.position; }
+            get
+            {
+                return transform.position;
+            }
         }
 
         public void MovePosition(Vector3 position)

@@ -1,5 +1,6 @@
 // Stand-in for Unity's rendering side: there is no renderer here, so Camera only turns screen
-// points into rays, renderers and animators hold their state, and Debug writes lines to stdout.
+// points into rays, renderers hold their state, animators keep nothing, and Debug writes lines
+// to stdout.
 using System;
 using System.Linq;
 
@@ -9,7 +10,10 @@ namespace UnityEngine
     {
         public static Camera main
         {
-            get { return Host.scene.Where(go => go.activeInHierarchy).Select(go => go.GetComponent<Camera>()).FirstOrDefault(camera => camera != null && camera.enabled); }
+            get
+            {
+                return Host.scene.Where(go => go.activeInHierarchy).Select(go => go.GetComponent<Camera>()).FirstOrDefault(camera => camera != null && camera.enabled);
+            }
         }
 
         // A plain orthographic view of 640x480 pixels, 32 pixels to a world unit, centred on the
@@ -45,8 +49,14 @@ namespace UnityEngine
 
         public Material material
         {
-            get { return materials[0]; }
-            set { materials[0] = value; }
+            get
+            {
+                return materials[0];
+            }
+            set
+            {
+                materials[0] = value;
+            }
         }
     }
 

@@ -27,9 +27,6 @@ namespace UnityEngine
     public enum SystemLanguage
     {
         English,
-        German,
-        French,
-        Spanish,
         Unknown
     }
 
@@ -46,12 +43,18 @@ namespace UnityEngine
 
         public static float fixedDeltaTime
         {
-            get { return Host.FrameTime; }
+            get
+            {
+                return Host.FrameTime;
+            }
         }
 
         public static float deltaTime
         {
-            get { return Host.FrameTime * timeScale; }
+            get
+            {
+                return Host.FrameTime * timeScale;
+            }
         }
 
         internal static double time;
@@ -129,27 +132,42 @@ namespace UnityEngine
     {
         public static string persistentDataPath
         {
-            get { return Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "persistent")).FullName; }
+            get
+            {
+                return Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "persistent")).FullName;
+            }
         }
 
         public static string version
         {
-            get { return "1.0"; }
+            get
+            {
+                return "1.0";
+            }
         }
 
         public static SystemLanguage systemLanguage
         {
-            get { return Enum.TryParse(CultureInfo.CurrentUICulture.Parent.EnglishName, out SystemLanguage language) ? language : SystemLanguage.Unknown; }
+            get
+            {
+                return Enum.TryParse(CultureInfo.CurrentUICulture.Parent.EnglishName, out SystemLanguage language) ? language : SystemLanguage.Unknown;
+            }
         }
 
         public static RuntimePlatform platform
         {
-            get { return OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer; }
+            get
+            {
+                return OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
+            }
         }
 
         public static bool isMobilePlatform
         {
-            get { return false; }
+            get
+            {
+                return false;
+            }
         }
     }
 
@@ -157,22 +175,34 @@ namespace UnityEngine
     {
         public static string operatingSystem
         {
-            get { return RuntimeInformation.OSDescription; }
+            get
+            {
+                return RuntimeInformation.OSDescription;
+            }
         }
 
         public static string deviceName
         {
-            get { return Environment.MachineName; }
+            get
+            {
+                return Environment.MachineName;
+            }
         }
 
         public static int processorCount
         {
-            get { return Environment.ProcessorCount; }
+            get
+            {
+                return Environment.ProcessorCount;
+            }
         }
 
         public static int systemMemorySize
         {
-            get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes >> 20); }
+            get
+            {
+                return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes >> 20);
+            }
         }
     }
 }

@@ -17,25 +17,46 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get { return parent_ == null ? localPosition : parent_.position + localPosition; }
-            set { localPosition = parent_ == null ? value : value - parent_.position; }
+            get
+            {
+                return parent_ == null ? localPosition : parent_.position + localPosition;
+            }
+            set
+            {
+                localPosition = parent_ == null ? value : value - parent_.position;
+            }
         }
 
         public Quaternion rotation
         {
-            get { return parent_ == null ? localRotation : parent_.rotation * localRotation; }
-            set { localRotation = parent_ == null ? value : Quaternion.Inverse(parent_.rotation) * value; }
+            get
+            {
+                return parent_ == null ? localRotation : parent_.rotation * localRotation;
+            }
+            set
+            {
+                localRotation = parent_ == null ? value : Quaternion.Inverse(parent_.rotation) * value;
+            }
         }
 
         public Transform parent
         {
-            get { return parent_; }
-            set { SetParent(value); }
+            get
+            {
+                return parent_;
+            }
+            set
+            {
+                SetParent(value);
+            }
         }
 
         public int childCount
         {
-            get { return children.Count; }
+            get
+            {
+                return children.Count;
+            }
         }
 
         public void SetParent(Transform p)

@@ -62,7 +62,14 @@ namespace QuadaTix.Framework
 
         public Tile Get(Vector3 position)
         {
-            return tiles.Find(t => t.Position == position);
+            foreach (Tile tile in tiles)
+            {
+                if (tile.Position == position)
+                {
+                    return tile;
+                }
+            }
+            return null;
         }
     }
 }
