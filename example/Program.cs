@@ -36,9 +36,15 @@ public static class Program
                     break;
                 case "hold":
                     var keys = words[1].Split('+').Select(Enum.Parse<KeyCode>).ToList();
-                    keys.ForEach(key => Host.SetKey(key, true));
+                    foreach (var key in keys)
+                    {
+                        Host.SetKey(key, true);
+                    }
                     Host.Run(float.Parse(words[2]));
-                    keys.ForEach(key => Host.SetKey(key, false));
+                    foreach (var key in keys)
+                    {
+                        Host.SetKey(key, false);
+                    }
                     break;
                 case "pad":
                     var index = (PlayerIndex)(int.Parse(words[1]) - 1);
@@ -68,14 +74,30 @@ public static class Program
         var state = new GamePadState();
         switch (control)
         {
-            case "A": state.Buttons.A = ButtonState.Pressed; break;
-            case "B": state.Buttons.B = ButtonState.Pressed; break;
-            case "X": state.Buttons.X = ButtonState.Pressed; break;
-            case "RT": state.Triggers.Right = 1f; break;
-            case "up": state.ThumbSticks.Left.Y = 1f; break;
-            case "down": state.ThumbSticks.Left.Y = -1f; break;
-            case "left": state.ThumbSticks.Left.X = -1f; break;
-            case "right": state.ThumbSticks.Left.X = 1f; break;
+            case "A":
+                state.Buttons.A = ButtonState.Pressed;
+                break;
+            case "B":
+                state.Buttons.B = ButtonState.Pressed;
+                break;
+            case "X":
+                state.Buttons.X = ButtonState.Pressed;
+                break;
+            case "RT":
+                state.Triggers.Right = 1f;
+                break;
+            case "up":
+                state.ThumbSticks.Left.Y = 1f;
+                break;
+            case "down":
+                state.ThumbSticks.Left.Y = -1f;
+                break;
+            case "left":
+                state.ThumbSticks.Left.X = -1f;
+                break;
+            case "right":
+                state.ThumbSticks.Left.X = 1f;
+                break;
         }
         return state;
     }

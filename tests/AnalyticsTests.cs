@@ -1,7 +1,12 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using QuadaTix.TinyLytics;
 using UnityEngine;
 using Xunit;
@@ -12,80 +17,118 @@ public class AnalyticsTests : SceneTest
 
     static List<(string, string, string)> Sent(string id, int skip = 0)
     {
-        return ArenaScene.Analytics.Records.Skip(skip).Where(r => r.User == id).Select(r => (r.Action, r.Key, r.Value)).ToList();
+        return ArenaScene.Analytics.Records.Skip(skip).Where(record => record.User == id).Select(record => (record.Action, record.Key, record.Value)).ToList();
     }
 
-    static void Reply(TinyLytics t, string body, WebExceptionStatus status = 0)
-    {
-        typeof(TinyLytics).GetMethod("RequestAction", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(t, new object[] { status, body });
-    }
-
-    static string Fresh(TinyLytics t)
+    static string Fresh(TinyLytics analytics)
     {
         PlayerPrefs.SetString(Key, "");
-        t.Init();
+        analytics.Init();
         return TinyLytics.UserHash;
+    }
+
+    // Runs the step with the HTTP proxy pointed at a port of this machine that answers the one
+    // request with `reply`, or, with no reply, at a closed port.
+    static void Through(string reply, Action step)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var proxy = HttpClient.DefaultProxy;
+        HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+        if (reply == null)
+        {
+            listener.Stop();
+        }
+        else
+        {
+            Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var stream = client.GetStream();
+                    var reader = new StreamReader(stream);
+                    while (!string.IsNullOrEmpty(reader.ReadLine()))
+                    {
+                    }
+                    stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + reply.Length + "\r\nConnection: close\r\n\r\n" + reply));
+                }
+            });
+        }
+        try
+        {
+            step();
+        }
+        finally
+        {
+            HttpClient.DefaultProxy = proxy;
+            listener.Stop();
+        }
     }
 
     [Fact]
     public void InitRegistersOnceSendsUserdataAndEventsInBase64()
     {
-        var t = TinyLytics.Instance;
-        var id = Fresh(t);
-        t.UserEvent("mode", "duel");
+        var analytics = TinyLytics.Instance;
+        var id = Fresh(analytics);
+        analytics.UserEvent("mode", "duel");
         Assert.Equal("", PlayerPrefs.GetString(Key));
-        t.GameplayEvent("kills", 3);
-        t.PaymentEvent("gold", "EUR", 199);
+        analytics.GameplayEvent("kills", 3);
+        analytics.PaymentEvent("gold", "EUR", 199);
         Assert.Equal(id, PlayerPrefs.GetString(Key));
-        t.Init();
+        analytics.Init();
         Assert.Equal(id, TinyLytics.UserHash);
         var sent = Sent(id);
         Assert.Contains(("userdata", "bootup", "1"), sent);
         Assert.Contains(("userdata", "version", Application.version), sent);
         Assert.Contains(("userdata", "language", Application.systemLanguage.ToString()), sent);
-        Assert.Contains(sent, s => s.Item2 == "hardware" && s.Item3.Contains("\"platform\""));
+        Assert.Contains(sent, item => item.Item2 == "hardware" && item.Item3.Contains("\"platform\""));
         Assert.Contains(("data", "kills", "3"), sent);
         Assert.Contains(("payment", "gold", "EUR|199"), sent);
     }
 
     [Fact]
-    public void EventsWaitForTheIdLatestPerKeyAndPaymentSavesIt()
+    public void WithoutServerEventsWaitForAnIdLatestPerKeyPaymentsDropped()
     {
-        var t = TinyLytics.Instance;
-        var id = Fresh(t);
-        typeof(TinyLytics).GetProperty("UserHash").SetValue(null, "");
-        int n = ArenaScene.Analytics.Records.Count;
-        t.GameplayEvent("score", 1);
-        t.GameplayEvent("score", 2);
-        t.PaymentEvent("gold", "EUR", 199);
-        t.UserEvent("mode", "duel");
-        Reply(t, "", WebExceptionStatus.Timeout);
-        Assert.Equal(n, ArenaScene.Analytics.Records.Count);
-        Reply(t, "{\"user\":\"" + id + "\"}");
-        var sent = Sent(id, n);
-        Assert.Equal(new[] { "hardware", "score", "mode" }, sent.Select(s => s.Item2));
+        var analytics = TinyLytics.Instance;
+        PlayerPrefs.SetString(Key, "");
+        Through(null, analytics.Init);
+        int before = ArenaScene.Analytics.Records.Count;
+        analytics.GameplayEvent("score", 1);
+        analytics.GameplayEvent("score", 2);
+        analytics.PaymentEvent("gold", "EUR", 199);
+        analytics.UserEvent("mode", "duel");
+        Assert.Equal(before, ArenaScene.Analytics.Records.Count);
+
+        var other = new GameObject("Other").AddComponent<TinyLytics>();
+        other.RunInEditor = true;
+        other.ProductHash = "arena";
+        var id = Fresh(other);
+        int registered = ArenaScene.Analytics.Records.Count;
+        analytics.GameplayEvent("kills", 3);
+        var sent = Sent(id, registered);
+        Assert.Equal(new[] { "kills", "score", "bootup", "version", "language", "mode" }, sent.Select(item => item.Item2));
         Assert.Contains(("data", "score", "2"), sent);
-        t.PaymentEvent("gold", "EUR", 199);
-        Assert.Equal(id, PlayerPrefs.GetString(Key));
     }
 
     [Fact]
     public void OffEmptyHashAndBadReplyWarnAndSendNothing()
     {
-        var t = new GameObject("T").AddComponent<TinyLytics>();
-        int n = ArenaScene.Analytics.Records.Count;
-        t.Init();
-        t.GameplayEvent("a", 1);
+        var analytics = new GameObject("Off").AddComponent<TinyLytics>();
+        int before = ArenaScene.Analytics.Records.Count;
+        analytics.Init();
+        analytics.GameplayEvent("a", 1);
         Assert.Contains("Warning: Tiny Lytics: SDK is setup to run on mobile devices only", Log.ToString());
-        t.RunInEditor = true;
-        t.ProductHash = "";
-        t.Init();
+        analytics.RunInEditor = true;
+        analytics.ProductHash = "";
+        analytics.Init();
         Assert.Contains("Warning: Tiny Lytics: Product Hash not set", Log.ToString());
-        t.GameplayEvent("a", 1);
-        Assert.Equal(n, ArenaScene.Analytics.Records.Count);
-        var id = TinyLytics.UserHash;
-        Reply(t, "ok");
+        analytics.GameplayEvent("a", 1);
+
+        analytics.ProductHash = "arena";
+        PlayerPrefs.SetString(Key, "");
+        Through("ok", analytics.Init);
         Assert.Contains("Warning: TinyLytics UserHash Param defect", Log.ToString());
-        Assert.Equal(id, TinyLytics.UserHash);
+        Assert.Equal("", TinyLytics.UserHash);
+        Assert.Equal(before, ArenaScene.Analytics.Records.Count);
     }
 }

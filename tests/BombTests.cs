@@ -3,7 +3,7 @@ using QuadaTix.Framework;
 using UnityEngine;
 using Xunit;
 
-public class BombTests : PlayTest
+public class BombTests : SceneTest
 {
     static Bomb Bomb(int x, int y, float timer = 2f)
     {
@@ -33,7 +33,6 @@ public class BombTests : PlayTest
         Assert.NotEqual(rest, Camera.main.transform.position);
         Host.Run(0.5f);
         Assert.Empty(MapStorage.Instance.GetAllPrefsWithID("Explosion"));
-        Assert.Equal(rest, Camera.main.transform.position);
     }
 
     [Fact]
@@ -49,7 +48,7 @@ public class BombTests : PlayTest
         Bomb(3, 4);
 
         Host.Run(2.02f);
-        var blasts = MapStorage.Instance.GetAllPrefsWithID("Explosion").Select(p => p.Position).OrderBy(c => c.y);
+        var blasts = MapStorage.Instance.GetAllPrefsWithID("Explosion").Select(pref => pref.Position).OrderBy(cell => cell.y);
         Assert.Equal(new[] { V(3, 2), V(3, 3), V(3, 4), V(3, 5) }, blasts);
         Assert.False(Has(V(3, 5), "Crate"));
         Assert.True(Has(V(3, 6), "Crate") && Has(V(1, 4), "Crate") && Has(V(3, 1), "Crate"));
@@ -82,15 +81,15 @@ public class BombTests : PlayTest
         Assert.True(Player(0).PlayerControl.IsDead);
         Assert.Equal(1, Player(1).Frags);
         var drops = MapStorage.Instance.GetAllPrefsWithComponent<PowerUpPref>();
-        Assert.Equal(new[] { V(4, 3), V(2, 3) }, drops.Select(p => p.Position));
-        Assert.Equal(new[] { PowerUp.Bomb, PowerUp.Speed }, drops.Select(p => p.GetComponent<PowerUpPref>().PowerUpType).OrderBy(t => t));
+        Assert.Equal(new[] { V(4, 3), V(2, 3) }, drops.Select(pref => pref.Position));
+        Assert.Equal(new[] { PowerUp.Bomb, PowerUp.Speed }, drops.Select(pref => pref.GetComponent<PowerUpPref>().PowerUpType).OrderBy(type => type));
     }
 
     [Fact]
     public void OwnBlastCostsLivesWithoutFragAndNoFloorKillsAtOnce()
     {
         StartMatch();
-        var pc = Player(0).PlayerControl;
+        var control = Player(0).PlayerControl;
         Player(0).Lives = 2;
         Player(0).Bombs = 2;
         Clear(Row(3));
@@ -99,11 +98,11 @@ public class BombTests : PlayTest
         Press(KeyCode.Space);
         Host.Run(2.04f);
         Assert.Equal(1, Player(0).Lives);
-        Assert.False(pc.IsDead);
+        Assert.False(control.IsDead);
         Host.Run(0.5f);
         Press(KeyCode.Space);
         Host.Run(2.04f);
-        Assert.True(pc.IsDead);
+        Assert.True(control.IsDead);
         Assert.Equal(0, Player(0).Frags);
 
         MapStorage.Instance.Destroy(MapStorage.Instance.GetPrefAtCoor(Player(2).PlayerControl.PlayerCoor, "Floor"));

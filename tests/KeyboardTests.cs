@@ -1,31 +1,32 @@
-using System.Linq;
 using QuadaTix.Framework;
 using UnityEngine;
 using Xunit;
 
-public class KeyboardTests : PlayTest
+public class KeyboardTests : SceneTest
 {
     [Fact]
-    public void KeysMovePlaceBombAndFireSpecial()
+    public void KeysMovePlaceBombBuildCrateAndFireSpecial()
     {
         StartMatch();
-        var pc = Player(0).PlayerControl;
+        var control = Player(0).PlayerControl;
         Put(0, 3, 3);
-        Clear(V(4, 3));
+        Clear(V(4, 3), V(5, 3));
 
         Hold(0.3f, KeyCode.D);
-        Assert.Equal(V(4, 3), pc.PlayerCoor);
+        Assert.Equal(V(4, 3), control.PlayerCoor);
         Press(KeyCode.Space);
         Assert.True(Has(V(4, 3), "Bomb"));
+        Press(KeyCode.R);
+        Assert.True(Has(V(5, 3), "SpecialBox"));
         Press(KeyCode.LeftControl);
-        Assert.True(pc.transform.Find("Shield").gameObject.activeSelf);
+        Assert.True(Shown(0, "Shield"));
     }
 
     [Fact]
     public void WallsCratesAndBombsBlockMovement()
     {
         StartMatch();
-        var pc = Player(0).PlayerControl;
+        var control = Player(0).PlayerControl;
         Clear(V(3, 3), V(3, 4), V(3, 5));
         Put(0, 3, 4);
         MapUtility.Instance.SpawnCrate(V(3, 5));
@@ -34,7 +35,7 @@ public class KeyboardTests : PlayTest
         foreach (var key in new[] { KeyCode.W, KeyCode.A, KeyCode.D, KeyCode.S })
         {
             Hold(0.5f, key);
-            Assert.Equal(V(3, 4), pc.PlayerCoor);
+            Assert.Equal(V(3, 4), control.PlayerCoor);
         }
     }
 
@@ -42,7 +43,7 @@ public class KeyboardTests : PlayTest
     public void SpaceNeverStacksOrExceedsBombsAndOwnerGetsBombBack()
     {
         StartMatch();
-        var pc = Player(0).PlayerControl;
+        var control = Player(0).PlayerControl;
         Player(0).Bombs = 2;
         Clear(Row(3));
         Put(0, 3, 3);
@@ -56,7 +57,7 @@ public class KeyboardTests : PlayTest
         Press(KeyCode.Space);
         Assert.Equal(2, MapStorage.Instance.GetAllPrefsWithID("Bomb").Count);
         Host.Run(2.1f);
-        Assert.Equal(0, pc.CurrentBombs);
+        Assert.Equal(0, control.CurrentBombs);
         Press(KeyCode.Space);
         Assert.True(Has(V(7, 3), "Bomb"));
     }
@@ -65,7 +66,7 @@ public class KeyboardTests : PlayTest
     public void EJumpsOverOneBlockedCellOnlyOntoAFreeOne()
     {
         StartMatch();
-        var pc = Player(0).PlayerControl;
+        var control = Player(0).PlayerControl;
         Clear(V(3, 3), V(4, 3), V(5, 3));
         Put(0, 3, 3);
         MapUtility.Instance.SpawnCrate(V(4, 3));
@@ -73,47 +74,11 @@ public class KeyboardTests : PlayTest
 
         Press(KeyCode.D, KeyCode.E);
         Host.Run(0.5f);
-        Assert.Equal(V(3, 3), pc.PlayerCoor);
+        Assert.Equal(V(3, 3), control.PlayerCoor);
         MapStorage.Instance.Destroy(MapStorage.Instance.GetPrefAtCoor(V(5, 3), "SpecialBox"));
         Press(KeyCode.D, KeyCode.E);
         Host.Run(0.5f);
-        Assert.Equal(V(5, 3), pc.PlayerCoor);
-        Assert.Equal(5f, pc.transform.position.x, 3);
-    }
-
-    [Fact]
-    public void RBuildsCrateOnlyOnFacedFreeCell()
-    {
-        StartMatch();
-        Clear(V(3, 4), V(3, 5));
-        Put(0, 3, 4);
-
-        Press(KeyCode.W);
-        Press(KeyCode.R);
-        Assert.True(Has(V(3, 5), "SpecialBox"));
-        Press(KeyCode.A);
-        Press(KeyCode.R);
-        Assert.Single(MapStorage.Instance.GetAllPrefsWithID("SpecialBox"));
-    }
-}
-
-public abstract class PlayTest : SceneTest
-{
-    protected static Vector2i[] Row(int y)
-    {
-        return Enumerable.Range(1, 9).Select(x => V(x, y)).ToArray();
-    }
-
-    protected static void Clear(params Vector2i[] cells)
-    {
-        foreach (var p in cells.SelectMany(c => MapStorage.Instance.GetAllPrefsAtCoor(c)).Where(p => p.ID != "Floor" && p.ID != "Spawn"))
-        {
-            MapStorage.Instance.Destroy(p);
-        }
-    }
-
-    protected static void Crate(Vector2i c)
-    {
-        MapStorage.Instance.AddPref(MapUtility.Instance.Instantiate("Crate", c.ToVector3XZ(), MapUtility.Instance.WorldContainer).GetComponent<Pref>());
+        Assert.Equal(V(5, 3), control.PlayerCoor);
+        Assert.Equal(5f, control.transform.position.x, 3);
     }
 }

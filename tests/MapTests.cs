@@ -4,7 +4,7 @@ using QuadaTix.Framework;
 using UnityEngine;
 using Xunit;
 
-public class MapTests : PlayTest
+public class MapTests : SceneTest
 {
     [Fact]
     public void StartBuildsEveryTileMovesCameraSetsSpawnDirectionsAndClearsSomeCrates()
@@ -20,7 +20,7 @@ public class MapTests : PlayTest
                 Assert.Equal(!ring && !pillar, Has(V(x, y), "Floor"));
             }
         }
-        var spawns = MapStorage.Instance.GetAllPrefsWithComponent<SpawnPref>().ToDictionary(p => p.Position, p => p.GetComponent<SpawnPref>().Direction);
+        var spawns = MapStorage.Instance.GetAllPrefsWithComponent<SpawnPref>().ToDictionary(spawn => spawn.Position, spawn => spawn.GetComponent<SpawnPref>().Direction);
         Assert.Equal(Direction.Right, spawns[V(1, 7)]);
         Assert.Equal(Direction.Left, spawns[V(9, 1)]);
         Assert.Equal(4, spawns.Count);
@@ -28,7 +28,7 @@ public class MapTests : PlayTest
         Assert.Equal(new Quaternion(0.7071068f, 0, 0, 0.7071068f), Camera.main.transform.rotation);
         int crates = MapStorage.Instance.GetAllPrefsWithID("Crate").Count;
         Assert.InRange(crates, 17, 31);
-        Assert.Equal(crates, MapStorage.Instance.MapDictionary.Values.Sum(l => l.Count(p => p.ID == "Crate")));
+        Assert.Equal(crates, MapStorage.Instance.MapDictionary.Values.Sum(prefs => prefs.Count(pref => pref.ID == "Crate")));
     }
 
     [Fact]
@@ -94,11 +94,11 @@ public class MapTests : PlayTest
 
         var tiles = MapStorage.Instance.GetMapTileListAsArray();
         Assert.True(Map.Instance.MapAnimator.IsAnimating);
-        Assert.All(tiles, t => Assert.True(t.position.y > 0));
+        Assert.All(tiles, tile => Assert.True(tile.position.y > 0));
         Assert.DoesNotContain("Round started", Log.ToString());
         Host.Run(1f);
         Assert.False(Map.Instance.MapAnimator.IsAnimating);
-        Assert.All(tiles, t => Assert.Equal(0f, t.position.y));
+        Assert.All(tiles, tile => Assert.Equal(0f, tile.position.y));
         Assert.Contains("Round started 1", Log.ToString());
     }
 
@@ -106,15 +106,15 @@ public class MapTests : PlayTest
     public void AnimationHoldsPlayersUntilItEnds()
     {
         StartMatch();
-        var pc = Player(0).PlayerControl;
+        var control = Player(0).PlayerControl;
         Clear(V(4, 3));
         Put(0, 3, 3);
         Map.Instance.MapAnimator.Animate(MapStorage.Instance.GetMapTileListAsArray(), 0f);
 
         Hold(0.3f, KeyCode.D);
-        Assert.Equal(V(3, 3), pc.PlayerCoor);
+        Assert.Equal(V(3, 3), control.PlayerCoor);
         Host.Run(1f);
         Hold(0.3f, KeyCode.D);
-        Assert.Equal(V(4, 3), pc.PlayerCoor);
+        Assert.Equal(V(4, 3), control.PlayerCoor);
     }
 }

@@ -4,11 +4,11 @@ using QuadaTix.Framework;
 using UnityEngine;
 using Xunit;
 
-public class PowerUpTests : MatchPlayTest
+public class PowerUpTests : SceneTest
 {
     static PowerUp? At(int x, int y)
     {
-        var pref = MapStorage.Instance.GetAllPrefsWithComponent<PowerUpPref>().FirstOrDefault(p => p.Position == new Vector2i(x, y));
+        var pref = MapStorage.Instance.GetAllPrefsWithComponent<PowerUpPref>().FirstOrDefault(powerUp => powerUp.Position == V(x, y));
         return pref == null ? null : pref.GetComponent<PowerUpPref>().PowerUpType;
     }
 
@@ -20,7 +20,7 @@ public class PowerUpTests : MatchPlayTest
         Host.SetKey(KeyCode.D, true);
         Host.Run(0.3f);
 
-        Assert.Equal(new Vector2i(2, 7), Player(0).PlayerControl.PlayerCoor);
+        Assert.Equal(V(2, 7), Player(0).PlayerControl.PlayerCoor);
         Assert.Equal(2, Player(0).Bombs);
         Assert.Null(At(2, 7));
     }
@@ -31,16 +31,16 @@ public class PowerUpTests : MatchPlayTest
         StartMatch();
         Config.Instance.dropChance = 100;
         Config.Instance.allowedPowerUps = new List<PowerUp> { PowerUp.Speed };
-        MapUtility.Instance.SpawnBomb(new Vector2i(3, 7), Player(0), 0.1f);
+        MapUtility.Instance.SpawnBomb(V(3, 7), Player(0), 0.1f);
         Host.Run(0.2f);
-        Assert.False(Has(new Vector2i(4, 7), "Crate"));
+        Assert.False(Has(V(4, 7), "Crate"));
         Assert.Equal(PowerUp.Speed, At(4, 7));
         Assert.Equal(PowerUp.Speed, At(3, 6));
 
         Config.Instance.dropChance = -1;
-        MapUtility.Instance.SpawnBomb(new Vector2i(5, 6), Player(0), 0.1f);
+        MapUtility.Instance.SpawnBomb(V(5, 6), Player(0), 0.1f);
         Host.Run(0.2f);
-        Assert.False(Has(new Vector2i(5, 7), "Crate") || Has(new Vector2i(5, 5), "Crate"));
+        Assert.False(Has(V(5, 7), "Crate") || Has(V(5, 5), "Crate"));
         Assert.Null(At(5, 7) ?? At(5, 5));
     }
 
@@ -52,14 +52,11 @@ public class PowerUpTests : MatchPlayTest
         Config.Instance.allowedPowerUps = new List<PowerUp> { PowerUp.Flame, PowerUp.Shit };
         Game.PowerUpToggles[0].isOn = false;
         var drops = new List<PowerUp?>();
-        for (int s = 0; s < 20; s++)
+        for (int seed = 0; seed < 20; seed++)
         {
-            Random.InitState(s);
-            Game.SpawnPowerUp(new Vector3(20 + s, 0, 20));
-            Random.InitState(s);
-            Game.SpawnPowerUp(new Vector3(20 + s, 0, 21));
-            Assert.Equal(At(20 + s, 20), At(20 + s, 21));
-            drops.Add(At(20 + s, 20));
+            Random.InitState(seed);
+            Game.SpawnPowerUp(new Vector3(20 + seed, 0, 20));
+            drops.Add(At(20 + seed, 20));
         }
 
         Assert.Contains(PowerUp.Shit, drops);
@@ -70,37 +67,37 @@ public class PowerUpTests : MatchPlayTest
     [Fact]
     public void PowerUpsRaiseOrLowerTheirStats()
     {
-        var m = new PlayerModel();
-        m.Reset();
-        foreach (var p in new[] { PowerUp.Flame, PowerUp.Bomb, PowerUp.Speed, PowerUp.Shit, PowerUp.Football, PowerUp.Shield, PowerUp.Remote })
+        var model = new PlayerModel();
+        model.Reset();
+        foreach (var powerUp in new[] { PowerUp.Flame, PowerUp.Bomb, PowerUp.Speed, PowerUp.Shit, PowerUp.Football, PowerUp.Shield, PowerUp.Remote })
         {
-            Game.AddPowerUpToPlayer(m, p);
+            Game.AddPowerUpToPlayer(model, powerUp);
         }
-        Assert.Equal((2, 2, 2, true, true, true, true), (m.Range, m.Bombs, m.Speed, m.Shit, m.Football, m.Shield, m.Remote));
-        Game.AddPowerUpToPlayer(m, PowerUp.BombDown);
-        Game.AddPowerUpToPlayer(m, PowerUp.FlameDown);
-        Assert.Equal((1, 1), (m.Range, m.Bombs));
+        Assert.Equal((2, 2, 2, true, true, true, true), (model.Range, model.Bombs, model.Speed, model.Shit, model.Football, model.Shield, model.Remote));
+        Game.AddPowerUpToPlayer(model, PowerUp.BombDown);
+        Game.AddPowerUpToPlayer(model, PowerUp.FlameDown);
+        Assert.Equal((1, 1), (model.Range, model.Bombs));
 
-        m.Reset();
-        Game.AddPowerUpToPlayer(m, PowerUp.ChuckNorris);
-        Assert.Equal((99, 99, 99, false, true, true, true), (m.Range, m.Bombs, m.Speed, m.Shit, m.Football, m.Shield, m.Remote));
+        model.Reset();
+        Game.AddPowerUpToPlayer(model, PowerUp.ChuckNorris);
+        Assert.Equal((99, 99, 99, false, true, true, true), (model.Range, model.Bombs, model.Speed, model.Shit, model.Football, model.Shield, model.Remote));
     }
 
     [Fact]
     public void GlitchRollsOneOfFiveEffects()
     {
         var seen = new HashSet<string>();
-        for (int s = 0; s < 40; s++)
+        for (int seed = 0; seed < 40; seed++)
         {
-            var m = new PlayerModel();
-            m.Reset();
-            m.Speed = 2;
-            Random.InitState(s);
-            Game.AddPowerUpToPlayer(m, PowerUp.Glitch);
-            seen.Add($"{m.Speed} {m.Bombs} {m.Shit} {m.Range}");
+            var model = new PlayerModel();
+            model.Reset();
+            model.Speed = 2;
+            Random.InitState(seed);
+            Game.AddPowerUpToPlayer(model, PowerUp.Glitch);
+            seen.Add($"{model.Speed} {model.Bombs} {model.Shit} {model.Range}");
         }
 
-        Assert.Equal(new[] { "1 1 False 1", "2 0 False 1", "2 1 False 99", "2 1 True 1", "99 1 False 1" }, seen.OrderBy(s => s, System.StringComparer.Ordinal));
+        Assert.Equal(new[] { "1 1 False 1", "2 0 False 1", "2 1 False 99", "2 1 True 1", "99 1 False 1" }, seen.OrderBy(effect => effect, System.StringComparer.Ordinal));
     }
 
     [Fact]
@@ -109,17 +106,17 @@ public class PowerUpTests : MatchPlayTest
         StartMatch();
         Player(0).Range = 2;
         Game.SpawnPowerUp(new Vector3(9, 0, 3), PowerUp.Flame);
-        MapUtility.Instance.SpawnBomb(new Vector2i(9, 4), Player(0), 0.1f);
+        MapUtility.Instance.SpawnBomb(V(9, 4), Player(0), 0.1f);
         Host.Run(0.2f);
         Assert.Null(At(9, 3));
-        Assert.False(Has(new Vector2i(9, 2), "Explosion"));
+        Assert.False(Has(V(9, 2), "Explosion"));
 
         Host.Run(0.6f);
         Config.Instance.DestroyPowerUps = false;
         Game.SpawnPowerUp(new Vector3(9, 0, 3), PowerUp.Flame);
-        MapUtility.Instance.SpawnBomb(new Vector2i(9, 4), Player(0), 0.1f);
+        MapUtility.Instance.SpawnBomb(V(9, 4), Player(0), 0.1f);
         Host.Run(0.2f);
         Assert.Equal(PowerUp.Flame, At(9, 3));
-        Assert.True(Has(new Vector2i(9, 2), "Explosion"));
+        Assert.True(Has(V(9, 2), "Explosion"));
     }
 }

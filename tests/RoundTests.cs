@@ -1,53 +1,9 @@
 using System.Linq;
-using System.Text.RegularExpressions;
 using QuadaTix.Framework;
 using UnityEngine;
-using XInputDotNetPure;
 using Xunit;
 
-public abstract class MatchPlayTest : SceneTest
-{
-    protected static GameManager Game => GameManager.Instance;
-
-    protected static void Stick(int player, float x, float y, string buttons = "")
-    {
-        var s = new GamePadState();
-        s.ThumbSticks.Left.X = x;
-        s.ThumbSticks.Left.Y = y;
-        s.Buttons.A = buttons.Contains('A') ? ButtonState.Pressed : 0;
-        s.Buttons.B = buttons.Contains('B') ? ButtonState.Pressed : 0;
-        s.Buttons.X = buttons.Contains('X') ? ButtonState.Pressed : 0;
-        GamePad.SetState((PlayerIndex)player, s);
-    }
-
-    protected static void Pad(int player, float x, float y, string buttons = "")
-    {
-        Stick(player, x, y, buttons);
-        Host.Frame();
-        Stick(player, 0, 0);
-        Host.Frame();
-    }
-
-    protected static bool Shown(int player, string child)
-    {
-        return Player(player).PlayerControl.transform.Find(child).gameObject.activeSelf;
-    }
-
-    protected static void Kill(params int[] players)
-    {
-        foreach (var i in players)
-        {
-            Player(i).PlayerControl.Die();
-        }
-    }
-
-    protected static int Count(string text, string part)
-    {
-        return Regex.Matches(text, Regex.Escape(part)).Count;
-    }
-}
-
-public class RoundTests : MatchPlayTest
+public class RoundTests : SceneTest
 {
     [Fact]
     public void LastAliveScoresWithTimeFrozenThenNextRoundStartsOnRebuiltMap()
@@ -67,11 +23,11 @@ public class RoundTests : MatchPlayTest
         Assert.False(UIManager.Instance.ServerMessage.activeSelf);
         Host.Run(3f);
         Assert.Contains("Round started 2", Log.ToString());
-        var spawns = MapStorage.Instance.GetAllPrefsWithComponent<SpawnPref>().Select(p => p.Position).ToList();
-        Assert.All(PlayerStorage.Instance.GetPlayerModels(), p =>
+        var spawns = MapStorage.Instance.GetAllPrefsWithComponent<SpawnPref>().Select(spawn => spawn.Position).ToList();
+        Assert.All(PlayerStorage.Instance.GetPlayerModels(), player =>
         {
-            Assert.False(p.PlayerControl.IsDead);
-            Assert.Contains(p.PlayerControl.PlayerCoor, spawns);
+            Assert.False(player.PlayerControl.IsDead);
+            Assert.Contains(player.PlayerControl.PlayerCoor, spawns);
         });
     }
 
@@ -85,7 +41,7 @@ public class RoundTests : MatchPlayTest
         Host.Run(2.4f);
 
         Assert.EndsWith("DRAW", Game.WinText.text);
-        Assert.All(PlayerStorage.Instance.GetPlayerModels(), p => Assert.Equal(0, p.Score));
+        Assert.All(PlayerStorage.Instance.GetPlayerModels(), player => Assert.Equal(0, player.Score));
     }
 
     [Fact]
@@ -98,10 +54,10 @@ public class RoundTests : MatchPlayTest
 
         Assert.Equal("Player 1 wins the match!", Game.WinText.text);
         Assert.True(UIManager.Instance.MatchSettings.activeSelf);
-        Assert.All(PlayerStorage.Instance.GetPlayerModels(), p =>
+        Assert.All(PlayerStorage.Instance.GetPlayerModels(), player =>
         {
-            Assert.Equal(0, p.Score);
-            Assert.False(p.PlayerControl.gameObject.activeSelf);
+            Assert.Equal(0, player.Score);
+            Assert.False(player.PlayerControl.gameObject.activeSelf);
         });
         Host.Run(6f);
         Assert.DoesNotContain("Round started 2", Log.ToString());
@@ -118,7 +74,7 @@ public class RoundTests : MatchPlayTest
         Host.Run(2.4f);
 
         Assert.Equal("Player 2 wins the match!", Game.WinText.text);
-        Assert.All(PlayerStorage.Instance.GetPlayerModels(), p => Assert.Equal(0, p.Frags));
+        Assert.All(PlayerStorage.Instance.GetPlayerModels(), player => Assert.Equal(0, player.Frags));
     }
 
     [Fact]
@@ -133,8 +89,8 @@ public class RoundTests : MatchPlayTest
         Host.Run(0.5f);
         Assert.False(Game.SuddenDeathLayer.gameObject.activeSelf);
         Host.Run(2.4f);
-        Assert.True(Has(new Vector2i(1, 7), "Floor"));
-        for (int i = 0; i < 500 && Has(new Vector2i(1, 6), "Floor"); i++)
+        Assert.True(Has(V(1, 7), "Floor"));
+        for (int i = 0; i < 500 && Has(V(1, 6), "Floor"); i++)
         {
             Host.Frame();
         }
@@ -143,15 +99,14 @@ public class RoundTests : MatchPlayTest
         {
             for (int y = 1; y <= 7; y++)
             {
-                var c = new Vector2i(x, y);
                 bool ring = x == 1 || x == 9 || y == 1 || y == 7;
-                Assert.Equal(ring, Has(c, "InvisibleBlock"));
-                Assert.Equal(!ring && (x % 2 == 1 || y % 2 == 1), Has(c, "Floor"));
+                Assert.Equal(ring, Has(V(x, y), "InvisibleBlock"));
+                Assert.Equal(!ring && (x % 2 == 1 || y % 2 == 1), Has(V(x, y), "Floor"));
             }
         }
-        Assert.False(Has(new Vector2i(1, 7), "Spawn"));
+        Assert.False(Has(V(1, 7), "Spawn"));
         Assert.True(Player(0).PlayerControl.IsDead);
-        Assert.All(new[] { 1, 2, 3 }, i => Assert.False(Player(i).PlayerControl.IsDead));
+        Assert.All(new[] { 1, 2, 3 }, index => Assert.False(Player(index).PlayerControl.IsDead));
     }
 
     [Fact]
@@ -197,10 +152,10 @@ public class RoundTests : MatchPlayTest
 
         Assert.Empty(MapStorage.Instance.MapDictionary);
         Assert.Equal(0, MapUtility.Instance.WorldContainer.childCount);
-        Assert.All(PlayerStorage.Instance.GetPlayerModels(), p =>
+        Assert.All(PlayerStorage.Instance.GetPlayerModels(), player =>
         {
-            Assert.Equal(0, p.Score + p.Frags);
-            Assert.False(p.PlayerControl.gameObject.activeSelf);
+            Assert.Equal(0, player.Score + player.Frags);
+            Assert.False(player.PlayerControl.gameObject.activeSelf);
         });
         Assert.True(UIManager.Instance.MatchSettings.activeSelf);
         Assert.False(UIManager.Instance.InGame.activeSelf);
@@ -248,19 +203,19 @@ public class RoundTests : MatchPlayTest
     public void SetPlayerControllerHoldsAllPlayersAndGivesControlBack()
     {
         StartMatch();
-        var p1 = Player(0).PlayerControl.transform;
-        var start = p1.position;
+        var body = Player(0).PlayerControl.transform;
+        var start = body.position;
         Game.SetPlayerController(false);
         Host.SetKey(KeyCode.S, true);
         Host.Run(0.3f);
         Pad(1, 0, 0, "A");
-        Assert.Equal(start, p1.position);
+        Assert.Equal(start, body.position);
         Assert.Empty(MapStorage.Instance.GetAllPrefsWithID("Bomb"));
 
         Game.SetPlayerController(true);
         Host.Run(0.3f);
         Pad(1, 0, 0, "A");
-        Assert.True(p1.position.z < start.z - 0.5f);
+        Assert.True(body.position.z < start.z - 0.5f);
         Assert.True(Has(Player(1).PlayerControl.PlayerCoor, "Bomb"));
     }
 }

@@ -2,25 +2,25 @@ using QuadaTix.Framework;
 using UnityEngine;
 using Xunit;
 
-public class SpecialTests : MatchPlayTest
+public class SpecialTests : SceneTest
 {
     [Fact]
     public void ShieldSpecialBlocksDamageAndStunThenCoolsDown()
     {
         StartMatch();
-        var c = Player(0).PlayerControl;
+        var control = Player(0).PlayerControl;
         Press(KeyCode.LeftControl);
         Assert.False(Shown(0, "Action0"));
         Assert.True(Shown(0, "Shield"));
-        MapUtility.Instance.SpawnExplosion(c.PlayerCoor.ToVector3XZ(), Player(1));
-        c.StunPlayer();
+        MapUtility.Instance.SpawnExplosion(control.PlayerCoor.ToVector3XZ(), Player(1));
+        control.StunPlayer();
         Host.Run(0.2f);
         Assert.Equal(1, Player(0).Lives);
         Assert.False(Shown(0, "Stunned"));
 
         Host.Run(2.9f);
         Assert.False(Shown(0, "Shield"));
-        c.StunPlayer();
+        control.StunPlayer();
         Assert.True(Shown(0, "Stunned"));
         Assert.False(Shown(0, "Action0"));
         Host.Run(5f);
@@ -41,19 +41,19 @@ public class SpecialTests : MatchPlayTest
         Put(0, 5, 4);
         var bombs = MapStorage.Instance.GetAllPrefsWithID("Bomb");
         Assert.Equal(2, bombs.Count);
-        Assert.All(bombs, b =>
+        Assert.All(bombs, bomb =>
         {
-            var model = b.transform.Find("Model");
+            var model = bomb.transform.Find("Model");
             Assert.Equal(Color.red, model.GetChild(0).GetComponent<Renderer>().material.color);
             Assert.True(model.GetChild(1).gameObject.activeSelf);
         });
 
         Press(KeyCode.LeftAlt);
         Assert.Empty(MapStorage.Instance.GetAllPrefsWithID("Bomb"));
-        Assert.True(Has(new Vector2i(1, 7), "Explosion") && Has(new Vector2i(3, 7), "Explosion"));
+        Assert.True(Has(V(1, 7), "Explosion") && Has(V(3, 7), "Explosion"));
         Assert.False(Shown(0, "Action1"));
         Press(KeyCode.Space);
-        Assert.True(MapStorage.Instance.GetPrefAtCoor(new Vector2i(5, 4), "Bomb").transform.Find("Model").GetChild(0).gameObject.activeSelf);
+        Assert.True(MapStorage.Instance.GetPrefAtCoor(V(5, 4), "Bomb").transform.Find("Model").GetChild(0).gameObject.activeSelf);
         Put(0, 5, 2);
         Host.Run(5f);
         Assert.True(Shown(0, "Action1"));
@@ -65,9 +65,9 @@ public class SpecialTests : MatchPlayTest
         StartMatch();
         Pad(1, 0, 1, "B");
         Assert.True(Shown(1, "Action1"));
-        MapUtility.Instance.SpawnCrate(new Vector2i(9, 2));
+        MapUtility.Instance.SpawnCrate(V(9, 2));
         Pad(1, 0, 1, "B");
-        Assert.Equal(new Vector2i(9, 3), Player(1).PlayerControl.PlayerCoor);
+        Assert.Equal(V(9, 3), Player(1).PlayerControl.PlayerCoor);
         Assert.False(Shown(1, "Action1"));
         Host.Run(0.5f);
         Assert.Equal(new Vector3(9, 0, 3), Player(1).PlayerControl.transform.position);
@@ -96,15 +96,15 @@ public class SpecialTests : MatchPlayTest
     public void JoystickBombFollowsStickWhilePlayerStands()
     {
         StartMatch();
-        var c = Player(2).PlayerControl;
+        var control = Player(2).PlayerControl;
         Pad(2, 0, 0, "X");
-        Assert.True(Has(new Vector2i(1, 1), "Bomb"));
+        Assert.True(Has(V(1, 1), "Bomb"));
         Assert.False(Shown(2, "Action0"));
         Stick(2, 1, 0);
         Host.Run(0.5f);
 
-        Assert.True(Has(new Vector2i(2, 1), "Bomb"));
-        Assert.Equal(new Vector3(1, 0, 1), c.transform.position);
+        Assert.True(Has(V(2, 1), "Bomb"));
+        Assert.Equal(new Vector3(1, 0, 1), control.transform.position);
     }
 
     [Fact]
@@ -117,7 +117,7 @@ public class SpecialTests : MatchPlayTest
         Pad(2, 0, 1);
         Pad(2, 0, 0, "B");
 
-        Assert.True(Has(new Vector2i(1, 2), "SpecialBox"));
+        Assert.True(Has(V(1, 2), "SpecialBox"));
         Assert.False(Shown(2, "Action1"));
     }
 
@@ -129,7 +129,7 @@ public class SpecialTests : MatchPlayTest
         Put(1, 5, 4);
         Pad(3, 0, 0, "X");
         Assert.True(Shown(3, "Action0"));
-        var bomb = MapUtility.Instance.SpawnBomb(new Vector2i(9, 6), Player(0), 10f);
+        var bomb = MapUtility.Instance.SpawnBomb(V(9, 6), Player(0), 10f);
         Pad(3, 0, -1);
         Host.Run(0.2f);
         Pad(3, 0, 0, "X");

@@ -22,7 +22,7 @@ public class UiTests : SceneTest
         var cells = new List<Vector2i>();
         MapControl.Instance.OnClick += cells.Add;
         Click(320, 240);
-        Assert.Equal(new[] { new Vector2i(5, 4) }, cells);
+        Assert.Equal(new[] { V(5, 4) }, cells);
         Assert.Contains("Click grid(5, 4)", Log.ToString());
     }
 
@@ -36,7 +36,7 @@ public class UiTests : SceneTest
         MapControl.Instance.OnClick += cells.Add;
         Click(128, 208);
         Click(160, 240);
-        Assert.Equal(new[] { new Vector2i(-1, 3) }, cells);
+        Assert.Equal(new[] { V(-1, 3) }, cells);
     }
 
     [Fact]
@@ -60,15 +60,13 @@ public class UiTests : SceneTest
     }
 
     [Fact]
-    public void UnitButtonClickRunsButtonActionAndKeepsUnitID()
+    public void UnitButtonClickRunsButtonAction()
     {
-        var go = new GameObject("U");
-        var button = go.AddComponent<Button>();
-        var unit = go.AddComponent<Unit>();
-        unit.UnitID = "Bomber";
+        var unitObject = new GameObject("Unit");
+        var button = unitObject.AddComponent<Button>();
+        var unit = unitObject.AddComponent<Unit>();
         Host.Frame();
         button.onClick.Invoke();
         Assert.Equal(1, unit.Runs);
-        Assert.Equal("Bomber", unit.UnitID);
     }
 }

@@ -124,7 +124,7 @@ namespace UnityEngine
         }
 
         // Public and [SerializeField] fields are copied; references into the cloned hierarchy
-        // point to the copies, lists and arrays are copied, materials are duplicated.
+        // point to the copies, arrays are copied, materials are duplicated.
         static void CopyFields(object from, object to, Dictionary<object, object> map)
         {
             for (var type = from.GetType(); type != typeof(Component); type = type.BaseType)
@@ -165,15 +165,6 @@ namespace UnityEngine
                     newArray.SetValue(CopyValue(array.GetValue(i), map), i);
                 }
                 return newArray;
-            }
-            if (value is IList list && value.GetType().IsGenericType)
-            {
-                var newList = (IList)Activator.CreateInstance(value.GetType());
-                foreach (var item in list)
-                {
-                    newList.Add(CopyValue(item, map));
-                }
-                return newList;
             }
             return value;
         }

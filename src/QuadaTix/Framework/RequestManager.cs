@@ -7,21 +7,22 @@ namespace QuadaTix.Framework
 {
     public class RequestManager : Singleton<RequestManager>
     {
-        // Uses the process's default proxy setting.
-        private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(3) };
-
         /// <summary>
-        /// A synchronous GET, so the callback runs on the caller's thread: Success and the body, or the
-        /// failure's status and "".
+        /// A synchronous GET through the process's default proxy setting as it stands, so the callback
+        /// runs on the caller's thread: Success and the body, or the failure's status and an empty
+        /// string.
         /// </summary>
         public void DoRequest(string url, Action<WebExceptionStatus, string> callback)
         {
             WebExceptionStatus status = WebExceptionStatus.Success;
-            string body = "";
+            string body = string.Empty;
 
             try
             {
-                body = client.GetStringAsync(url).GetAwaiter().GetResult();
+                using (HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(3) })
+                {
+                    body = client.GetStringAsync(url).GetAwaiter().GetResult();
+                }
             }
             catch (HttpRequestException e) when (e.StatusCode != null)
             {
