@@ -324,12 +324,13 @@ public class PlayerControl : MonoBehaviour
         // lastDieCoor stops one explosion tile from hitting again every frame while the player
         // stands on it. It is set after each hit and cleared once the tile holds no explosion, so a
         // later hit on the same tile counts again.
-        if (MonoSingleton<MapUtility>.Instance.CheckIDOnCoor(playerCoor, "Explosion") && lastDieCoor != playerCoor)
+        bool onExplosion = MonoSingleton<MapUtility>.Instance.CheckIDOnCoor(playerCoor, "Explosion");
+        if (onExplosion && lastDieCoor != playerCoor)
         {
             GetDamage(Singleton<MapStorage>.Instance.GetPrefAtCoor(playerCoor, "Explosion").GetComponent<Explosion>().Player);
             lastDieCoor = playerCoor;
         }
-        else if (!MonoSingleton<MapUtility>.Instance.CheckIDOnCoor(playerCoor, "Explosion"))
+        else if (!onExplosion)
         {
             lastDieCoor = Vector2i.zero;
         }
