@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using QuadaTix.Framework;
 using UnityEngine;
 using Xunit;
@@ -56,7 +55,7 @@ public class MatchTests : SceneTest
         Program.Main();
 
         string log = Log.ToString();
-        Assert.Single(Regex.Matches(log, "Round started"));
+        Assert.Equal(1, Count(log, "Round started"));
         Assert.DoesNotContain("Error", log);
         Assert.Contains("(no map)\nPlayer 1 wins the match!", log);
     }
