@@ -946,14 +946,14 @@ public class PlayerControl : MonoBehaviour
 
     bool SpawnBomb(bool isControlBomb = false)
     {
-        // Fails on a tile that already has a bomb, at the bomb limit, or while steering a bomb.
+        // Fails on a tile that already has a bomb, at or past the bomb limit, or while steering a bomb.
         // Each fail happens before currentBombs is increased.
         if (MonoSingleton<MapUtility>.Instance.GetWorldTileAt(playerCoor, TerrainType.Bomb) != null)
         {
             return false;
         }
 
-        if (playerModel.Bombs == currentBombs)
+        if (playerModel.Bombs <= currentBombs)
         {
             return false;
         }

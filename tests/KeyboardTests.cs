@@ -60,6 +60,17 @@ public class KeyboardTests : SceneTest
         Assert.Equal(0, control.CurrentBombs);
         Press(KeyCode.Space);
         Assert.True(Has(V(7, 3), "Bomb"));
+
+        // BombDown below the bombs out, then below 0: Space on a free cell places none.
+        Game.AddPowerUpToPlayer(Player(0), PowerUp.BombDown);
+        Game.AddPowerUpToPlayer(Player(0), PowerUp.BombDown);
+        Put(0, 1, 3);
+        Press(KeyCode.Space);
+        Assert.Single(MapStorage.Instance.GetAllPrefsWithID("Bomb"));
+        Host.Run(2.1f);
+        Game.AddPowerUpToPlayer(Player(0), PowerUp.BombDown);
+        Press(KeyCode.Space);
+        Assert.Empty(MapStorage.Instance.GetAllPrefsWithID("Bomb"));
     }
 
     [Fact]
