@@ -16,7 +16,7 @@ public abstract class BaseStorage<T> : Singleton<T> where T : new()
 
         for (int i = 0; i < objList.Length; i++)
         {
-            var pref = (objList[i] as GameObject).GetComponent<I>() as BasePref;
+            var pref = objList[i] is GameObject prefab ? prefab.GetComponent<I>() as BasePref : null;
 
             if (pref != null)
             {

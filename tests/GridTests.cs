@@ -91,6 +91,11 @@ public class GridTests : SceneTest
         Assert.Equal(51, Storage.GetAllPrefsWithID("Floor").Count);
         Assert.Equal(4, Storage.GetAllPrefsWithComponent<SpawnPref>().Count);
         Assert.Equal("Floor", Storage.GetTile(new Vector3(1, 0, 1)).ID);
+
+        Host.RegisterAsset("Prefabs/Material", new Material("Material"));
+        int prefabs = Storage.PrefabList.Count;
+        Storage.Init<Pref>();
+        Assert.Equal(prefabs, Storage.PrefabList.Count);
     }
 
     [Fact]

@@ -115,6 +115,12 @@ namespace UnityEngine
             Resources.assets[path] = prefab;
         }
 
+        // Serves any other asset, such as a material, from Resources.LoadAll.
+        public static void RegisterAsset(string path, Object asset)
+        {
+            Resources.assets[path] = asset;
+        }
+
         // As in Unity, an exception in a script is logged and the frame goes on.
         internal static void LogException(Exception e)
         {
