@@ -87,9 +87,8 @@ public class MapAnimator
                 localPos.y = newPosY;
                 unitList[i].position = localPos;
 
-                // Finished means a height of exactly 0. A nonzero unitPosY never counts as landed,
-                // so the animation keeps running.
-                if (newPosY != 0)
+                // Finished means the unit is at its rest height.
+                if (newPosY != unitPosY)
                 {
                     animationFinished = false;
                 }

@@ -100,6 +100,11 @@ public class MapTests : SceneTest
         Assert.False(Map.Instance.MapAnimator.IsAnimating);
         Assert.All(tiles, tile => Assert.Equal(0f, tile.position.y));
         Assert.Contains("Round started 1", Log.ToString());
+
+        Map.Instance.MapAnimator.Animate(MapStorage.Instance.GetMapTileListAsArray(), 0.5f);
+        Host.Run(1f);
+        Assert.False(Map.Instance.MapAnimator.IsAnimating);
+        Assert.All(tiles, tile => Assert.Equal(0.5f, tile.position.y));
     }
 
     [Fact]
