@@ -90,10 +90,10 @@ public class AnalyticsServer
         foreach (string pair in uri.Query.TrimStart('?').Split('&'))
         {
             int eq = pair.IndexOf('=');
-            // Unescaping leaves '+' as it is, so Base64 values survive.
+            // Decoded as a form value: '+' is a space, so a value's own '+' must come escaped.
             if (eq > 0)
             {
-                query[pair.Substring(0, eq)] = Uri.UnescapeDataString(pair.Substring(eq + 1));
+                query[pair.Substring(0, eq)] = WebUtility.UrlDecode(pair.Substring(eq + 1));
             }
         }
 

@@ -70,7 +70,7 @@ public class AnalyticsTests : SceneTest
     {
         var analytics = TinyLytics.Instance;
         var id = Fresh(analytics);
-        analytics.UserEvent("mode", "duel");
+        analytics.UserEvent("mode", "1 > 0?");
         Assert.Equal("", PlayerPrefs.GetString(Key));
         analytics.GameplayEvent("kills", 3);
         analytics.PaymentEvent("gold", "EUR", 199);
@@ -79,6 +79,7 @@ public class AnalyticsTests : SceneTest
         Assert.Equal(id, TinyLytics.UserHash);
         var sent = Sent(id);
         Assert.Contains(("userdata", "bootup", "1"), sent);
+        Assert.Contains(("userdata", "mode", "1 > 0?"), sent);
         Assert.Contains(("userdata", "version", Application.version), sent);
         Assert.Contains(("userdata", "language", Application.systemLanguage.ToString()), sent);
         Assert.Contains(sent, item => item.Item2 == "hardware" && item.Item3.Contains("\"platform\""));

@@ -209,8 +209,8 @@ namespace QuadaTix.TinyLytics
 		void RequestToServer(string action, string key, string value)
 		{
 			string url = Url;
-			// Only the value is Base64-encoded from UTF-8; "1" becomes "MQ==".
-			url += "/data/" + action + "?user=" + UserHash + "&key=" + key + "&val=" + EncodeBase64(value) + "&product=" + ProductHash;
+			// Only the value is Base64-encoded from UTF-8 and escaped; "1" becomes "MQ%3D%3D".
+			url += "/data/" + action + "?user=" + UserHash + "&key=" + key + "&val=" + Uri.EscapeDataString(EncodeBase64(value)) + "&product=" + ProductHash;
 
 			if(IsDebug)
 				Debug.Log("Analytics Request: " + url);
