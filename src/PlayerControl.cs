@@ -479,8 +479,8 @@ public class PlayerControl : MonoBehaviour
         if (!isControllingBomb)
         {
             // Speed is moveSpeed plus half of playerModel.Speed. Speed 2 with the default 3 gives
-            // 4 units per second. The step uses fixedDeltaTime even though this runs in Update.
-            rigid.MovePosition(transform.position + movement * (playerModel.Speed * 0.5f + moveSpeed) * Time.fixedDeltaTime);
+            // 4 units per second.
+            rigid.MovePosition(transform.position + movement * (playerModel.Speed * 0.5f + moveSpeed) * Time.deltaTime);
         }
     }
 

@@ -70,13 +70,13 @@ public class XinputToEventSystem : MonoBehaviour {
 				UnityEngine.EventSystems.ExecuteEvents.Execute<UnityEngine.EventSystems.IMoveHandler>(currentButton, currentAxis, UnityEngine.EventSystems.ExecuteEvents.moveHandler);
 			}
 			// This reset runs whether or not the stick moved, so the stick is only read once per
-			// window. The timer counts down by fixedDeltaTime each frame, so the window is counted
-			// in frames: with fixedDeltaTime 0.02, 0.5 / 0.02 = 25 frames.
+			// window. The timer counts down in real seconds, so the menu also moves while time is
+			// frozen.
 			timer = timeBetweenInputs;
 		}
 
 		//Times the Timer down
-		timer -= Time.fixedDeltaTime;
+		timer -= Time.unscaledDeltaTime;
 
 		//This is the proper way to control with Xbox Stuff
 		//The State only has the button be pressed once until you let go of it and press it again

@@ -12,7 +12,10 @@ public class KeyboardTests : SceneTest
         Put(0, 3, 3);
         Clear(V(4, 3), V(5, 3));
 
-        Hold(0.3f, KeyCode.D);
+        // At half time scale, 0.6 s of D walks as far as 0.3 s at full scale: one cell.
+        Time.timeScale = 0.5f;
+        Hold(0.6f, KeyCode.D);
+        Time.timeScale = 1f;
         Assert.Equal(V(4, 3), control.PlayerCoor);
         Press(KeyCode.Space);
         Assert.True(Has(V(4, 3), "Bomb"));

@@ -41,7 +41,7 @@ namespace UnityEngine
     {
         public static float timeScale = 1f;
 
-        public static float fixedDeltaTime
+        public static float unscaledDeltaTime
         {
             get
             {
