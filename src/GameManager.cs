@@ -130,7 +130,11 @@ public class GameManager : MonoSingleton<GameManager>
         round++;
         print("Round started " + round);
 
-        SetStartPositions();
+        // Later rounds keep these unless EndRoundCheck draws new ones (RandomStartPosEveryRound).
+        if (round == 1)
+        {
+            SetStartPositions();
+        }
 
         PlayerStorage.Instance.SpawnAllPlayers();
 
@@ -548,8 +552,8 @@ public class GameManager : MonoSingleton<GameManager>
             return;
         }
         
-        // A roll from 0 to 100. A dropChance of 0 still drops on a roll of 0, about 1 in 101.
-        int chance = UnityEngine.Random.Range(0, 101);
+        // A roll from 1 to 100, so dropChance is the drop's percentage and 0 never drops.
+        int chance = UnityEngine.Random.Range(1, 101);
 
         if (chance <= Config.Instance.dropChance)
         {

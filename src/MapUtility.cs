@@ -433,8 +433,9 @@ public class MapUtility : MonoSingleton<MapUtility>
 
             if (pref == null)
             {
-                // Logs a null entry, and the next line then throws on it.
+                // Logs a null entry and skips it.
                 Debug.LogError("tile is null o.O");
+                continue;
             }
 
             if (pref.TerrainType != TerrainType.Free)

@@ -847,7 +847,7 @@ public class PlayerControl : MonoBehaviour
 
         while (time > 0.0f)
         {
-            GamePad.SetVibration((PlayerIndex)playerModel.ControllerID, 1.0f, 1.0f);
+            GamePad.SetVibration((PlayerIndex)playerModel.ControllerID, strenght, strenght);
             time -= Time.deltaTime;
             yield return null;
         }

@@ -73,7 +73,7 @@ public class GamepadTests : SceneTest
 
         Player(3).PlayerControl.StunPlayer();
         Host.Frame();
-        Assert.Equal((1f, 1f), GamePad.GetVibration(PlayerIndex.Four));
+        Assert.Equal((0.25f, 0.25f), GamePad.GetVibration(PlayerIndex.Four));
     }
 
     class Cancel : MonoBehaviour, ICancelHandler
