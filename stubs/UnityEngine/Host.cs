@@ -112,10 +112,10 @@ namespace UnityEngine
             {
                 scene.Remove(transform.gameObject);
             }
-            Resources.assets[path] = prefab;
+            RegisterAsset(path, prefab);
         }
 
-        // Serves any other asset, such as a material, from Resources.LoadAll.
+        // Serves an asset of any kind, such as a material, from Resources.LoadAll.
         public static void RegisterAsset(string path, Object asset)
         {
             Resources.assets[path] = asset;
