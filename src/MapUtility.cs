@@ -19,7 +19,7 @@ public class MapUtility : MonoSingleton<MapUtility>
     Vector2i startCoor;
     Direction startDirection;
 
-    public Vector3 BasePos = new Vector3(0, 0, 0);
+    public Vector3 BasePos = Vector3.zero;
     public Vector2 tileSize = new Vector2(8, 10);
     public Vector2 playerFix = new Vector2(0.5f, 0.5f);
 
@@ -68,9 +68,7 @@ public class MapUtility : MonoSingleton<MapUtility>
         {
             if (prefab.ID == id)
             {
-                // The double cast goes through object because the prefab list element type is not
-                // statically Pref.
-                return (Pref)(object)prefab;
+                return (Pref)prefab;
             }
         }
         return null;
@@ -124,18 +122,17 @@ public class MapUtility : MonoSingleton<MapUtility>
     public GameObject Instantiate(string id, Vector3 position, Transform parentContainer = null, bool worldPosStays = true)
     {
         // Throws NullReferenceException if no prefab has this id, since GetMapTile returns null.
-        GameObject gameObject = GetMapTile(id).gameObject;
-        return Instantiate(gameObject, position, Quaternion.identity, new Vector3(1, 1, 1), parentContainer, worldPosStays);
+        return Instantiate(GetMapTile(id).gameObject, position, Quaternion.identity, Vector3.one, parentContainer, worldPosStays);
     }
 
     public GameObject Instantiate(GameObject obj, Vector3 position, Transform parentContainer = null, bool worldPosStays = true)
     {
-        return Instantiate(obj, position, Quaternion.identity, new Vector3(1, 1, 1), parentContainer, worldPosStays);
+        return Instantiate(obj, position, Quaternion.identity, Vector3.one, parentContainer, worldPosStays);
     }
 
     public GameObject Instantiate(GameObject obj, Vector3 position, Quaternion rotation, Vector3 scale, Transform parentContainer = null, bool worldPosStays = true)
     {
-        GameObject go = Instantiate(obj, position, rotation) as GameObject;
+        GameObject go = Instantiate(obj, position, rotation);
         // The null check lets callers receive null instead of a crash when instantiation yields
         // nothing.
         if (go == null)
@@ -214,11 +211,7 @@ public class MapUtility : MonoSingleton<MapUtility>
     /// </summary>
     public Vector3 GetWorldPosByGridCoor(Vector2i gridCoor)
     {
-        return new Vector3(0, 0, 0)
-        {
-            x = gridCoor.x + playerFix.x,
-            z = gridCoor.y + playerFix.y
-        };
+        return new Vector3(gridCoor.x + playerFix.x, 0, gridCoor.y + playerFix.y);
     }
 
     public Direction GetMovingDirection(Vector2i lastCoor, Vector2i newCoor)
@@ -394,7 +387,7 @@ public class MapUtility : MonoSingleton<MapUtility>
 
     public bool CheckIDOnCoor(Vector2i coor, string searchID)
     {
-        List<Pref> prefs = new List<Pref>();
+        List<Pref> prefs;
         // Uses only the dictionary, so pieces added by AddPref alone are not seen here, while
         // CheckTerrainTypeOnCoor scans the list.
         if (!Singleton<MapStorage>.Instance.MapDictionary.TryGetValue(coor, out prefs))
@@ -417,7 +410,7 @@ public class MapUtility : MonoSingleton<MapUtility>
 
     public bool CheckIfFree(Vector2i coor)
     {
-        List<Pref> prefs = new List<Pref>();
+        List<Pref> prefs;
         // A coordinate with no dictionary entry counts as blocked, not free. An entry with an
         // empty list counts as free.
         if (!Singleton<MapStorage>.Instance.MapDictionary.TryGetValue(coor, out prefs))
