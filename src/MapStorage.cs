@@ -40,11 +40,11 @@ public class MapStorage : BaseStorage<MapStorage>
     {
         // Throws KeyNotFoundException when nothing was ever recorded at coor; returns null when
         // the key exists but no piece has that ID.
-        foreach (var prefs in MapDictionary[coor])
+        foreach (var pref in MapDictionary[coor])
         {
-            if (prefs.ID == ID)
+            if (pref.ID == ID)
             {
-                return prefs;
+                return pref;
             }
         }
 

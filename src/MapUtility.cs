@@ -30,16 +30,16 @@ public class MapUtility : MonoSingleton<MapUtility>
     public void ClearMap()
     {
         //Destroy every Gameobject except the container itself
-        foreach (Transform go in WorldContainer)
+        foreach (Transform child in WorldContainer)
         {
             // Skips any child named like the container itself.
-            if (go.name != WorldContainer.name)
-                Destroy(go.gameObject);
+            if (child.name != WorldContainer.name)
+                Destroy(child.gameObject);
         }
-        foreach (Transform go in ItemContainer)
+        foreach (Transform child in ItemContainer)
         {
-            if (go.name != ItemContainer.name)
-                Destroy(go.gameObject);
+            if (child.name != ItemContainer.name)
+                Destroy(child.gameObject);
         }
         // Both storage views are cleared together so list and dictionary stay consistent.
         Singleton<MapStorage>.Instance.MapTileList.Clear();
@@ -76,21 +76,21 @@ public class MapUtility : MonoSingleton<MapUtility>
 
     public void SpawnPowerUp(PowerUp type, Vector3 position)
     {
-        GameObject temp = this.Instantiate("PowerUp", position);
-        temp.GetComponent<PowerUpPref>().PowerUpType = type;
-        temp.transform.SetParent(ItemContainer);
-        temp.GetComponent<Pref>().SetPosition(position);
-        Singleton<MapStorage>.Instance.AddPref(temp.GetComponent<Pref>());
+        GameObject powerUp = this.Instantiate("PowerUp", position);
+        powerUp.GetComponent<PowerUpPref>().PowerUpType = type;
+        powerUp.transform.SetParent(ItemContainer);
+        powerUp.GetComponent<Pref>().SetPosition(position);
+        Singleton<MapStorage>.Instance.AddPref(powerUp.GetComponent<Pref>());
     }
 
     public void SpawnExplosion(Vector3 position, PlayerModel player)
     {
         // Position is set before registering so the piece is stored under its final coordinate.
-        GameObject temp = this.Instantiate("Explosion", position);
-        temp.GetComponent<Pref>().SetPosition(position);
-        temp.GetComponent<Explosion>().Player = player;
-        Singleton<MapStorage>.Instance.AddPref(temp.GetComponent<Pref>());
-        temp.transform.SetParent(ItemContainer);
+        GameObject explosion = this.Instantiate("Explosion", position);
+        explosion.GetComponent<Pref>().SetPosition(position);
+        explosion.GetComponent<Explosion>().Player = player;
+        Singleton<MapStorage>.Instance.AddPref(explosion.GetComponent<Pref>());
+        explosion.transform.SetParent(ItemContainer);
     }
 
     public Bomb SpawnBomb(Vector2i pos, PlayerModel playerModel, float bombTimer)
@@ -98,25 +98,25 @@ public class MapUtility : MonoSingleton<MapUtility>
         // Bomb world position is the grid corner (x, 0, y) with no centering offset, unlike
         // GetWorldPosByGridCoor.
         Vector3 gridWorldPos = MonoSingleton<MapUtility>.Instance.GetGridWorldPos(pos);
-        GameObject prefab = Instantiate(MonoSingleton<Config>.Instance.bombPrefab, gridWorldPos, Quaternion.identity);
-        prefab.GetComponent<Bomb>().playerControl = playerModel.PlayerControl;
-        prefab.GetComponent<Bomb>().Coor = pos;
-        prefab.GetComponent<Bomb>().StartTimer(playerModel.Range, bombTimer);
-        prefab.transform.SetParent(ItemContainer);
-        prefab.GetComponent<Pref>().SetPosition(gridWorldPos);
-        Singleton<MapStorage>.Instance.AddPref(prefab.GetComponent<Pref>());
+        GameObject bomb = Instantiate(MonoSingleton<Config>.Instance.bombPrefab, gridWorldPos, Quaternion.identity);
+        bomb.GetComponent<Bomb>().playerControl = playerModel.PlayerControl;
+        bomb.GetComponent<Bomb>().Coor = pos;
+        bomb.GetComponent<Bomb>().StartTimer(playerModel.Range, bombTimer);
+        bomb.transform.SetParent(ItemContainer);
+        bomb.GetComponent<Pref>().SetPosition(gridWorldPos);
+        Singleton<MapStorage>.Instance.AddPref(bomb.GetComponent<Pref>());
 
-        return prefab.GetComponent<Bomb>();
+        return bomb.GetComponent<Bomb>();
     }
 
     public void SpawnCrate(Vector2i pos)
     {
         Vector3 gridWorldPos = MonoSingleton<MapUtility>.Instance.GetGridWorldPos(pos);
         // Spawned at pos.ToVector3XZ() but then positioned at gridWorldPos.
-        GameObject prefab = Instantiate("SpecialBox", pos.ToVector3XZ());
-        prefab.transform.SetParent(ItemContainer);
-        prefab.GetComponent<Pref>().SetPosition(gridWorldPos);
-        Singleton<MapStorage>.Instance.AddPref(prefab.GetComponent<Pref>());
+        GameObject crate = Instantiate("SpecialBox", pos.ToVector3XZ());
+        crate.transform.SetParent(ItemContainer);
+        crate.GetComponent<Pref>().SetPosition(gridWorldPos);
+        Singleton<MapStorage>.Instance.AddPref(crate.GetComponent<Pref>());
     }
 
     public GameObject Instantiate(string id, Vector3 position, Transform parentContainer = null, bool worldPosStays = true)
