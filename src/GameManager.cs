@@ -312,17 +312,17 @@ public class GameManager : MonoSingleton<GameManager>
 
         // Spreads the removal over the countdown. With 10 seconds and 100 tiles, one tile goes
         // every 0.1 seconds.
-        WaitForSeconds wait = new WaitForSeconds((float)Config.Instance.SecondsLeftCountdownStart / (float)tileCount);
+        WaitForSeconds wait = new WaitForSeconds((float)Config.Instance.SecondsLeftCountdownStart / tileCount);
 
         // Each pass i peels ring i. Rows or columns with no floor tile are skipped without
         // waiting.
         for (int i = 0; i < 50; i++)
         {            
-            for (int z = minX; z < maxX + 1; z++)
+            for (int x = minX; x < maxX + 1; x++)
             {
                 Vector2i tileCoor;
                 Pref currentPref;
-                tileCoor.x = z;
+                tileCoor.x = x;
                 tileCoor.y = maxZ - i;
                 currentPref = MapStorage.Instance.GetPrefAtCoor(tileCoor, "Floor");
                 if (currentPref != null)
@@ -382,11 +382,11 @@ public class GameManager : MonoSingleton<GameManager>
                 }
             }
 
-            for (int z = maxX; z >= minX; z--)
+            for (int x = maxX; x >= minX; x--)
             {
                 Vector2i tileCoor;
                 Pref currentPref;
-                tileCoor.x = z;
+                tileCoor.x = x;
                 tileCoor.y = minZ + i;
                 currentPref = MapStorage.Instance.GetPrefAtCoor(tileCoor, "Floor");
                 if (currentPref != null)
