@@ -182,12 +182,8 @@ public class Bomb : MonoBehaviour
 
         PrepareExplodeList();
 
-        Vector3 explosionPos = Vector3.zero;
-
         foreach (var item in explodeList)
         {
-            explosionPos = MonoSingleton<MapUtility>.Instance.GetGridWorldPos(item.Key);
-
             // Any other bomb inside the blast cross goes off right away, which can chain across
             // the map.
             if (item.Key != Coor)
@@ -258,9 +254,6 @@ public class Bomb : MonoBehaviour
         // check keeps it in the list once.
         for (int i = 0; i <= range; i++)
         {
-            
-            bool exists = false;
-
             switch (dir)
             {
                 case Direction.Top:
@@ -281,9 +274,7 @@ public class Bomb : MonoBehaviour
             }
 
 
-            // This stores TryGetValue's found flag, not the stored value, so exists means the cell
-            // is already listed.
-            exists = explodeList.TryGetValue(checkCoor, out exists);
+            bool exists = explodeList.ContainsKey(checkCoor);
 
             // Free cells are added and the ray goes on; blocking terrain below adds its cell and
             // ends the ray.
@@ -456,8 +447,6 @@ public class Bomb : MonoBehaviour
         print("MOVEMENT END");
 
         moving = false;
-        if(isControlledBomb)
-            stopped = false;
         // Clearing stopped lets a bomb that has come to rest be kicked again.
         stopped = false;
         yield return null;
