@@ -79,7 +79,7 @@ public class MapLoader
             Vector3 localPos = tile.Position;
             localPos.y = SpawnHeight;
 
-            GameObject element = MapUtility.Instance.Instantiate(go, localPos, tile.Rotation, tile.Scale, MapUtility.Instance.WorldContainer.transform);
+            GameObject element = MapUtility.Instance.Instantiate(go, localPos, tile.Rotation, tile.Scale, MapUtility.Instance.WorldContainer);
 
             Pref p = element.GetComponent<Pref>();
             SpawnPref spawn = element.GetComponent<SpawnPref>();

@@ -111,7 +111,7 @@ namespace QuadaTix.TinyLytics
 			// Without a stored id, these three events wait in the queue until registration
 			// returns.
 			UserEvent("bootup", "1");
-			UserEvent("version", Application.version.ToString());
+			UserEvent("version", Application.version);
 
 			UserEvent("language", Application.systemLanguage.ToString());
 		}
